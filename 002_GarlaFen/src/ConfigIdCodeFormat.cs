@@ -1,0 +1,34 @@
+namespace GarlaFen
+{
+	public class ConfigIdCodeFormat // Configuration ID Code Format
+	{
+		public readonly PredefinedConfigOptions id;
+		public readonly string name; // display name
+		public readonly string description_en; // short description
+		public readonly string example; // example output for this configuration
+		public readonly int group;
+
+		public ConfigIdCodeFormat(PredefinedConfigOptions id, string name, string desc1, string example, int group)
+		{
+			this.id = id;
+			this.name = name;
+			description_en = desc1;
+			this.example = example;
+			this.group = group;
+		}
+
+		/// <summary>
+		/// Equality compares only id, so two formats with different names or examples but the same
+		/// option are equal. Both operands are dereferenced, so comparing against null throws.
+		/// </summary>
+		public static bool operator ==(ConfigIdCodeFormat l, ConfigIdCodeFormat r)
+		{
+			return l.id == r.id;
+		}
+
+		public static bool operator !=(ConfigIdCodeFormat l, ConfigIdCodeFormat r)
+		{
+			return l.id != r.id;
+		}
+	}
+}
