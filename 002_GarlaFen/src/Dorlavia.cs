@@ -489,8 +489,8 @@ namespace GarlaFen
         public override Task[] ReaderTasks()
         {
             return new Task[] { 
-                new ActionTask(dorlavia_format,"Format File System",Reader.Localization.Translations.RS4x_maintenance_formatting_msg),
-                new InformationTask(get_reader_info,Reader.Localization.Translations.Reader_Information,""),
+                new ActionTask(dorlavia_format,"Format File System",Localization.Translations.RS4x_maintenance_formatting_msg),
+                new InformationTask(get_reader_info,Localization.Translations.Reader_Information,""),
                 old_sessions};
         }
 

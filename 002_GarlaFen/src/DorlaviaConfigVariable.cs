@@ -80,9 +80,9 @@ namespace GarlaFen
             {
                 foreach (KeyValuePair<int, string> pair in _options)
                 {
-                    // Each option becomes its own EnumItem line after the main line, repeating
+                    // Each option becomes its own EnumData line after the main line, repeating
                     // location, limits and name with the option index as id.
-                    output += ("\n" + pair.Key.ToString() + "\t" + _location + "\t" + ((int)ConfigVariableType.EnumItem).ToString() + "\t" + _min.ToString() + "\t" + _max.ToString() + "\t" + _name + "\t" + pair.Value);
+                    output += ("\n" + pair.Key.ToString() + "\t" + _location + "\t" + ((int)ConfigVariableType.EnumData).ToString() + "\t" + _min.ToString() + "\t" + _max.ToString() + "\t" + _name + "\t" + pair.Value);
                 }
             }
             return output;

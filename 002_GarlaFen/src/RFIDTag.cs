@@ -39,7 +39,7 @@ namespace GarlaFen
 
             // This is the same 40-bit mask the ulong constructor applies, so both paths give equal
             // values for FDXA and TRV. The cleared bits include the animal bit.
-            if (tagType == eTagType.FDXA || tagType == Reader.eTagType.TRV)
+            if (tagType == eTagType.FDXA || tagType == eTagType.TRV)
             {
                 rfid = rfid & 1099511627775; // turn off the code country blanked bits (upper 24 bits)
             }
@@ -56,7 +56,7 @@ namespace GarlaFen
         public RFIDTag(ulong tagValue, eTagType tagType = eTagType.Unknown, DateTime? ts = null)
         {
             rfid = tagValue;
-            if (tagType == eTagType.FDXA || tagType == Reader.eTagType.TRV)
+            if (tagType == eTagType.FDXA || tagType == eTagType.TRV)
             {
                 rfid = rfid & 1099511627775; // turn off the code country blanked bits
             }

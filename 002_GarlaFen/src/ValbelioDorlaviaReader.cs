@@ -518,4 +518,18 @@ namespace GarlaFen
             return f.ShowDialog() == DialogResult.OK;
         }
     }
+
+    /// <summary>
+    /// Variable ids that the text-command readers share.
+    /// </summary>
+    public static class ValbelioDorlaviaReader
+    {
+        public enum Variables
+        {
+            Output_Language = 300,
+            Bluetooth_Power = 303,
+            Memory_Level = 306,
+            Timestamp = 313
+        }
+    }
 }

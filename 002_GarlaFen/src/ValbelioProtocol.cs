@@ -496,7 +496,7 @@ namespace GarlaFen
             // protocol: [00] [6c] [74] [0x00 terminated filename] [8 bytes] [u64 creation time (ms)] [16 bytes] [u64 tag count]
             if (rx.Count < 44)
             {
-                f = null;
+                f = default(ReaderFile);
                 return -1;
             }
 
@@ -510,7 +510,7 @@ namespace GarlaFen
             // 41 covers the terminator plus the 40-byte body that follows it.
             if (rx.Count - i < 41)
             {
-                f = null;
+                f = default(ReaderFile);
                 return -1;
             }
             i++;
@@ -538,7 +538,7 @@ namespace GarlaFen
             // protocol: [00] [6c] [61] [u32 file count] [u32 tag count] [0x00 terminated filename]
             if (rx.Count < 12)
             {
-                f = null;
+                f = default(ReaderFile);
                 return -1;
             }
 

@@ -222,7 +222,7 @@ namespace PetReader_SW
 		{
 			// Protocols are tried in order and the first that connects is used.
 			ReaderProtocol[] all_protocols = new ReaderProtocol[]
-		{ new AllflexLpr() };
+		{ new ValbelioLpr() };
 
 			foreach (var protocol in all_protocols)
 			{
@@ -256,8 +256,8 @@ namespace PetReader_SW
 			//download config
 			if (device is IReaderConfig)
 			{
-				// Configuration is not downloaded here for AllflexAFX100 readers.
-				if (!(device is AllflexAFX100))
+				// Configuration is not downloaded here for ValbelioAFX100 readers.
+				if (!(device is ValbelioAFX100))
 				{
 					connection_message(Resource_Labels.RetrievingConfiguration);
 					((IReaderConfig)device).GetVariables();

@@ -554,7 +554,7 @@ namespace PetReader_SW
 				// defaults are applied.
 				if (reader is IReaderConfig)
 				{
-					((IReaderConfig)reader).ApplyFormat(PredefinedConfigs.FactoryDefaults);
+					((IReaderConfig)reader).ApplyFormat(PredefinedConfigs.FactoryDefaults());
 				}
 
 				load_reader();
