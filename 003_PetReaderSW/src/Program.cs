@@ -18,7 +18,7 @@ namespace PetReader_SW
         static void Main()
         {
 			//Allow Scaling On Windows Vista And Above
-			if (Environment.OSVersion.Version.Major >= 6) SetProcessDPIAware();
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT && Environment.OSVersion.Version.Major >= 6) SetProcessDPIAware();
 			
 			// Add the event handler for handling UI thread exceptions to the event.
 			Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);

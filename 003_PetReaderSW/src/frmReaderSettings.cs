@@ -362,7 +362,7 @@ namespace PetReader_SW
 
 				// Text values are quoted before they are compared with the stored value and
 				// written.
-				if (f.Variable.Type == ConfigVariableType.Text)
+				if (f.Variable.Type == ConfigVariableType.String)
 				{
 					value = "\"" + value + "\"";
 				}

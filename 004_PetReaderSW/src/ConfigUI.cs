@@ -49,42 +49,42 @@ namespace PetReader_SW
             // BackColor below throws.
             switch (var.Type)
             {
-                case GarlaFen.ConfigVariableType.Bool:
+                case GarlaFen.ConfigVariableType.Boolean:
                 { 
                     control = new LabeledCheck();
                     ((LabeledCheck)control).Value = var.Value;
                     ((LabeledCheck)control).ValueChanged += cbox_CheckedChanged;
                     break;
                 }
-                case GarlaFen.ConfigVariableType.Int:
+                case GarlaFen.ConfigVariableType.Long:
                 {
                     control = new LabeledBox();
                     ((LabeledBox)control).Value = var.Value;
                     ((LabeledBox)control).ValueChanged += numberBox_ValueChanged;
                     break;
                 }
-                case GarlaFen.ConfigVariableType.Float:
+                case GarlaFen.ConfigVariableType.Short:
                 {
                     control = new LabeledBox();
                     ((LabeledBox)control).Value = var.Value;
                     ((LabeledBox)control).ValueChanged += numberBox_ValueChanged;
                     break;
                 }
-                case GarlaFen.ConfigVariableType.UInt:
+                case GarlaFen.ConfigVariableType.Byte:
                 {
                     control = new LabeledBox();
                     ((LabeledBox)control).Value = var.Value;
                     ((LabeledBox)control).ValueChanged += numberBox_ValueChanged;
                     break;
                 }
-                case GarlaFen.ConfigVariableType.ByteArr:
+                case GarlaFen.ConfigVariableType.ByteArray:
                 {
                     control = new LabeledBox();
                     ((LabeledBox)control).Value = var.Value;
                     ((LabeledBox)control).ValueChanged += byteArrBox_ValueChanged;
                     break;  
                 }
-                case GarlaFen.ConfigVariableType.Enum:
+                case GarlaFen.ConfigVariableType.Enumerate:
                 {
                     control = new LabeledComBox();
                     foreach (KeyValuePair<int, string> item in var.Options)
@@ -105,7 +105,7 @@ namespace PetReader_SW
                     ((LabeledBox)control).ValueChanged += stringBox_ValueChanged;
                     break;
                 }
-                case GarlaFen.ConfigVariableType.Mask:
+                case GarlaFen.ConfigVariableType.MACAddress:
                 {
                     control = new LabeledMaskBox();
                     ((LabeledMaskBox)control).Value = var.Value;

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace PetReader_SW
+{
+	public partial class frmMain : Form
+	{
+	}
+}
