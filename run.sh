@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 root=$PWD
 dotnet build PetReader_SW.sln -nologo -v q
 run=$(mktemp -d /tmp/petreader-run.XXXXXX)
-trap 'kill $sim $socat 2>/dev/null; wait; [ "$1" = test ] && rm -rf "$run"' EXIT
+trap 'kill $sim $socat 2>/dev/null || :; wait; [ "$1" != test ] || rm -rf "$run"' EXIT
 gcc -shared -fPIC -o "$run/ptyshim.so" stubs/ptyshim.c -ldl
 export MONO_IOMAP=all MONO_REGISTRY_PATH=$run/registry
 x=; [ -z "$DISPLAY" ] && x="xvfb-run -a"
