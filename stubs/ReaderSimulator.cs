@@ -53,7 +53,7 @@ namespace Stubs
             add(16, "Reader.Basic", 1, 0, 1, "Buzzer", "1");
             add(92, "Reader.Basic", 1, 0, 1, "Vibrator", "1");
             add(124, "Reader.Format", 7, 0, 0, "ID Code Format", "15 Digits", "15 Digits", "16 Digits", "ISO 24631-6", "Hex");
-            add(300, "Reader.Output", 7, 0, 0, "Language", "English", "English", "French", "Spanish", "Portuguese");
+            add(300, "Reader.Output", 7, 0, 0, "Language", "English", "English", "French", "Espanol", "Portugues");
             add(301, "Reader.Security", 6, 1, 4, "Access Code", "0A0B");
             add(306, "Reader.Memory", 7, 0, 0, "Memory", "On", "Off", "On");
             add(313, "Reader.Output", 1, 0, 1, "Timestamp", "0");
