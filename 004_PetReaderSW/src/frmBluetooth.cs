@@ -252,10 +252,10 @@ namespace PetReader_SW
                     }
                     Stopwatch sw = new Stopwatch();
                     sw.Start();
-                    // Polls until the port count grows past the snapshot, for at most 20000 ms.
-                    while (ReaderBluetooth.AvailableConnections().Count <= port.Count && sw.ElapsedMilliseconds < 20000) { }
+                    // After a pair and connect, polls until the port count grows past the snapshot, for at most 20000 ms.
+                    while ((int)e.Result == 0 && ReaderBluetooth.AvailableConnections().Count <= port.Count && sw.ElapsedMilliseconds < 20000) { }
 
-                    // A timeout sets the result to 2 even when pairing had already reported 1.
+                    // A timeout sets the result to 2.
                     if (sw.ElapsedMilliseconds >= 20000)
                     {
                         e.Result = 2;
