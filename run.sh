@@ -8,9 +8,10 @@ dotnet build PetReader_SW.sln -nologo -v q
 run=$(mktemp -d /tmp/petreader-run.XXXXXX)
 trap 'kill $sim $socat 2>/dev/null || :; wait; [ "$1" != test ] || rm -rf "$run"' EXIT
 gcc -shared -fPIC -o "$run/ptyshim.so" stubs/ptyshim.c -ldl
-export MONO_IOMAP=all MONO_REGISTRY_PATH=$run/registry
+export MONO_IOMAP=all MONO_REGISTRY_PATH=$run/registry BLUETOOTH_DEVICES=$run/bluetooth.txt
 x=; [ -z "$DISPLAY" ] && x="xvfb-run -a"
 if [ "$1" = test ]; then $x env LD_PRELOAD="$run/ptyshim.so" dotnet test tests/Tests.csproj --no-build; exit; fi
+printf 'LPR Reader,0011AABBCCDD,1234\n' > "$BLUETOOTH_DEVICES"
 mkdir -p "$MONO_REGISTRY_PATH/LocalMachine/hardware/devicemap/serialcomm"
 echo '<values><value name="\Device\Serial0" type="string">COM7</value></values>' > "$MONO_REGISTRY_PATH/LocalMachine/hardware/devicemap/serialcomm/values.xml"
 socat -d -d pty,raw,echo=0,link="$run/COM7" pty,raw,echo=0,link="$run/COM7.dev" 2> "$run/socat.log" & socat=$!
