@@ -309,9 +309,9 @@ namespace GarlaFen
 
         public bool StartReprogram(string filename)
         {
-            // Drops the reader connection before the bootloader dialog opens, since the device
-            // leaves its normal mode during reprogramming.
-            if (reader != null) reader.Disconnect(false);
+            // Sends the reader into its bootloader and drops the connection before the dialog opens,
+            // since the device leaves its normal mode during reprogramming.
+            if (reader != null) { reader.EnterBootloader(); reader.Disconnect(false); }
             Form1 bl_treadNomadic = new Form1(VID, PID, true);
             bl_treadNomadic.filename = filename;
             return (bl_treadNomadic.ShowDialog() == DialogResult.OK);

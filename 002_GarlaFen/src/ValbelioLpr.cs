@@ -497,11 +497,12 @@ namespace GarlaFen
         }
 
         /// <summary>
-        /// Disconnects the reader first so the bootloader form can open the USB device.
+        /// Sends the reader into its bootloader and disconnects it, so the bootloader form can open
+        /// the USB device.
         /// </summary>
         public bool StartReprogram(string filename)
         {
-            if (reader != null) reader.Disconnect(false);
+            if (reader != null) { reader.EnterBootloader(); reader.Disconnect(false); }
             HIDBootLoader.Form1 f = new HIDBootLoader.Form1(VID, PID, true);
             f.filename = filename;
             return f.ShowDialog() == DialogResult.OK;
