@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace Stubs
 {
-    public class ReaderSimulator : IDisposable
+    public partial class ReaderSimulator : IDisposable
     {
         public class Variable
         {
@@ -28,7 +28,7 @@ namespace Stubs
         readonly Encoding latin1 = Encoding.GetEncoding("ISO-8859-1");
         readonly string path;
         string unit_id, info;
-        FileStream rx, tx;
+        Stream rx, tx;
         Thread thread;
         volatile bool stopped;
 
@@ -39,6 +39,8 @@ namespace Stubs
             switch (model)
             {
                 case "LPR": lpr(); break;
+                case "AFX100": afx100(); break;
+                case "RS320": rs320(); break;
                 default: throw new ArgumentException("Unknown reader model " + model);
             }
         }
@@ -202,6 +204,7 @@ namespace Stubs
             {
                 while (!stopped && (count = rx.Read(buffer, 0, buffer.Length)) > 0)
                 {
+                    if (raw != null) { raw(buffer, count); continue; }
                     foreach (char c in latin1.GetString(buffer, 0, count))
                     {
                         if (c == '\n') continue;
