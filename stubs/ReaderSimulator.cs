@@ -41,6 +41,9 @@ namespace Stubs
                 case "LPR": lpr(); break;
                 case "AFX100": afx100(); break;
                 case "RS320": rs320(); break;
+                case "HPR": hpr("HPR-Reader", "HPR 1200", "1.4.2"); break;
+                case "HPRLogger": hpr("HPR-Logger", "HPR Logger 200", "2.0.1"); break;
+                case "NXM": hpr("Dorlavia NX-M", "NX-M", "3.1.0"); break;
                 default: throw new ArgumentException("Unknown reader model " + model);
             }
         }
