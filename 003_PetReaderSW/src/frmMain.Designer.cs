@@ -1,0 +1,106 @@
+namespace PetReader_SW
+{
+	partial class frmMain
+	{
+		private System.ComponentModel.IContainer components = null;
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && (components != null))
+			{
+				components.Dispose();
+			}
+			base.Dispose(disposing);
+		}
+		private void InitializeComponent()
+		{
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(frmMain));
+			this.lblPort = new System.Windows.Forms.Label();
+			this.cmbPort = new System.Windows.Forms.ComboBox();
+			this.btnConnect = new System.Windows.Forms.Button();
+			this.btnDisconnect = new System.Windows.Forms.Button();
+			this.lblReader = new System.Windows.Forms.Label();
+			this.lblStatus = new System.Windows.Forms.Label();
+			this.btnSettings = new System.Windows.Forms.Button();
+			this.btnBluetooth = new System.Windows.Forms.Button();
+			this.SuspendLayout();
+			// 
+			// lblPort
+			// 
+			resources.ApplyResources(this.lblPort, "lblPort");
+			this.lblPort.Name = "lblPort";
+			// 
+			// cmbPort
+			// 
+			resources.ApplyResources(this.cmbPort, "cmbPort");
+			this.cmbPort.Name = "cmbPort";
+			this.cmbPort.FormattingEnabled = true;
+			// 
+			// btnConnect
+			// 
+			resources.ApplyResources(this.btnConnect, "btnConnect");
+			this.btnConnect.Name = "btnConnect";
+			this.btnConnect.UseVisualStyleBackColor = true;
+			this.btnConnect.Click += new System.EventHandler(this.btnConnect_Click);
+			// 
+			// btnDisconnect
+			// 
+			resources.ApplyResources(this.btnDisconnect, "btnDisconnect");
+			this.btnDisconnect.Name = "btnDisconnect";
+			this.btnDisconnect.Enabled = false;
+			this.btnDisconnect.UseVisualStyleBackColor = true;
+			this.btnDisconnect.Click += new System.EventHandler(this.btnDisconnect_Click);
+			// 
+			// lblReader
+			// 
+			resources.ApplyResources(this.lblReader, "lblReader");
+			this.lblReader.Name = "lblReader";
+			// 
+			// lblStatus
+			// 
+			resources.ApplyResources(this.lblStatus, "lblStatus");
+			this.lblStatus.Name = "lblStatus";
+			// 
+			// btnSettings
+			// 
+			resources.ApplyResources(this.btnSettings, "btnSettings");
+			this.btnSettings.Name = "btnSettings";
+			this.btnSettings.Enabled = false;
+			this.btnSettings.UseVisualStyleBackColor = true;
+			this.btnSettings.Click += new System.EventHandler(this.btnSettings_Click);
+			// 
+			// btnBluetooth
+			// 
+			resources.ApplyResources(this.btnBluetooth, "btnBluetooth");
+			this.btnBluetooth.Name = "btnBluetooth";
+			this.btnBluetooth.UseVisualStyleBackColor = true;
+			this.btnBluetooth.Click += new System.EventHandler(this.btnBluetooth_Click);
+			// 
+			// frmMain
+			// 
+			resources.ApplyResources(this, "$this");
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+			this.Controls.Add(this.lblPort);
+			this.Controls.Add(this.cmbPort);
+			this.Controls.Add(this.btnConnect);
+			this.Controls.Add(this.btnDisconnect);
+			this.Controls.Add(this.lblReader);
+			this.Controls.Add(this.lblStatus);
+			this.Controls.Add(this.btnSettings);
+			this.Controls.Add(this.btnBluetooth);
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+			this.MaximizeBox = false;
+			this.Name = "frmMain";
+			this.Load += new System.EventHandler(this.frmMain_Load);
+			this.ResumeLayout(false);
+		}
+
+		private System.Windows.Forms.Label lblPort;
+		private System.Windows.Forms.ComboBox cmbPort;
+		private System.Windows.Forms.Button btnConnect;
+		private System.Windows.Forms.Button btnDisconnect;
+		private System.Windows.Forms.Label lblReader;
+		private System.Windows.Forms.Label lblStatus;
+		private System.Windows.Forms.Button btnSettings;
+		private System.Windows.Forms.Button btnBluetooth;
+	}
+}
