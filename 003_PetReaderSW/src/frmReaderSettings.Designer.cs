@@ -24,6 +24,7 @@ namespace PetReader_SW
 			this.tableLayoutPanelBottomBar = new System.Windows.Forms.TableLayoutPanel();
 			this.progressBar = new System.Windows.Forms.ProgressBar();
 			this.btnDefaults = new System.Windows.Forms.Button();
+			this.flowTasks = new System.Windows.Forms.FlowLayoutPanel();
 			this.tableLayoutPanel1.SuspendLayout();
 			this.tableLayoutPanelBottomBar.SuspendLayout();
 			this.SuspendLayout();
@@ -60,6 +61,7 @@ namespace PetReader_SW
 			this.tableLayoutPanel1.Controls.Add(this.tableLayoutPanelBottomBar, 0, 1);
 			this.tableLayoutPanel1.Controls.Add(this.panelBasicConfig, 0, 0);
 			this.tableLayoutPanel1.Name = "tableLayoutPanel1";
+			this.tableLayoutPanel1.RowStyles.Add(new System.Windows.Forms.RowStyle(System.Windows.Forms.SizeType.Percent, 100F));
 			// 
 			// tableLayoutPanelBottomBar
 			// 
@@ -83,16 +85,23 @@ namespace PetReader_SW
 			this.btnDefaults.UseVisualStyleBackColor = true;
 			this.btnDefaults.Click += new System.EventHandler(this.btnDefaults_Click);
 			// 
+			// flowTasks
+			// 
+			resources.ApplyResources(this.flowTasks, "flowTasks");
+			this.flowTasks.Name = "flowTasks";
+			// 
 			// frmReaderSettings
 			// 
 			resources.ApplyResources(this, "$this");
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
 			this.BackColor = System.Drawing.SystemColors.GradientInactiveCaption;
 			this.Controls.Add(this.tableLayoutPanel1);
+			this.Controls.Add(this.flowTasks);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
 			this.Name = "frmReaderSettings";
 			this.ShowIcon = false;
 			this.ShowInTaskbar = false;
+			this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.f_FormClosed);
 			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.frmReaderSettings_FormClosing);
 			this.Load += new System.EventHandler(this.frmReaderSettings_Load);
 			this.tableLayoutPanel1.ResumeLayout(false);
@@ -111,5 +120,6 @@ namespace PetReader_SW
 		private System.Windows.Forms.TableLayoutPanel tableLayoutPanelBottomBar;
 		private System.Windows.Forms.ProgressBar progressBar;
 		private System.Windows.Forms.Button btnDefaults;
+		private System.Windows.Forms.FlowLayoutPanel flowTasks;
 	}
 }

@@ -76,11 +76,12 @@ namespace PetReader_SW
 
 			if (reader == null) return;
 
+			flowTasks.Controls.Clear();
 			foreach (var u in reader.Updateables())
 			{
 				Button b = new Button() { Text = u.Name + " Update", AutoSize = true, Margin = new System.Windows.Forms.Padding(10), Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 10), Tag = u };
 				b.Click += btnUpdate_Click;
-	
+				flowTasks.Controls.Add(b);
 			}
 
 			var tasks = reader.ReaderTasks();
@@ -91,13 +92,13 @@ namespace PetReader_SW
 				{
 					Button b = new Button() { Text = task.Name, AutoSize = true, Margin = new System.Windows.Forms.Padding(10), Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 10), Tag = task };
 					b.Click += action_Click;
-				
+					flowTasks.Controls.Add(b);
 				}
 				else if (task is ReaderProtocol.OptionTask)
 				{
 					CheckBox c = new CheckBox() { Text = task.Name, Checked = ((ReaderProtocol.OptionTask)task).Value, AutoSize = true, Margin = new System.Windows.Forms.Padding(10), Font = new System.Drawing.Font(System.Drawing.FontFamily.GenericSansSerif, 10), Tag = task };
 					c.CheckedChanged += option_CheckedChanged;
-				
+					flowTasks.Controls.Add(c);
 				}
 			}
 
