@@ -44,7 +44,7 @@ namespace PetReader_SW
 
 	public class LabeledMaskBox : LabeledControl
 	{
-		public LabeledMaskBox() : base(new MaskedTextBox("AA:AA:AA:AA:AA:AA")) { input.TextChanged += value_changed; }
+		public LabeledMaskBox() : base(new MaskedTextBox("AA:AA:AA:AA:AA:AA") { TextMaskFormat = MaskFormat.ExcludePromptAndLiterals }) { input.TextChanged += value_changed; }
 		public override string Value { get { return input.Text; } set { input.Text = value; } }
 	}
 
