@@ -22,6 +22,7 @@ namespace PetReader_SW
 			this.lblStatus = new System.Windows.Forms.Label();
 			this.btnSettings = new System.Windows.Forms.Button();
 			this.btnBluetooth = new System.Windows.Forms.Button();
+			this.cmbLanguage = new System.Windows.Forms.ComboBox();
 			this.SuspendLayout();
 			// 
 			// lblPort
@@ -75,6 +76,18 @@ namespace PetReader_SW
 			this.btnBluetooth.UseVisualStyleBackColor = true;
 			this.btnBluetooth.Click += new System.EventHandler(this.btnBluetooth_Click);
 			// 
+			// cmbLanguage
+			// 
+			resources.ApplyResources(this.cmbLanguage, "cmbLanguage");
+			this.cmbLanguage.Name = "cmbLanguage";
+			this.cmbLanguage.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+			this.cmbLanguage.Items.AddRange(new object[] {
+			resources.GetString("cmbLanguage.Items"),
+			resources.GetString("cmbLanguage.Items1"),
+			resources.GetString("cmbLanguage.Items2"),
+			resources.GetString("cmbLanguage.Items3")});
+			this.cmbLanguage.SelectedIndexChanged += new System.EventHandler(this.cmbLanguage_SelectedIndexChanged);
+			// 
 			// frmMain
 			// 
 			resources.ApplyResources(this, "$this");
@@ -87,6 +100,7 @@ namespace PetReader_SW
 			this.Controls.Add(this.lblStatus);
 			this.Controls.Add(this.btnSettings);
 			this.Controls.Add(this.btnBluetooth);
+			this.Controls.Add(this.cmbLanguage);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			this.MaximizeBox = false;
 			this.Name = "frmMain";
@@ -102,5 +116,6 @@ namespace PetReader_SW
 		private System.Windows.Forms.Label lblStatus;
 		private System.Windows.Forms.Button btnSettings;
 		private System.Windows.Forms.Button btnBluetooth;
+		private System.Windows.Forms.ComboBox cmbLanguage;
 	}
 }

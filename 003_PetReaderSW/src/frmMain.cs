@@ -11,6 +11,7 @@ namespace PetReader_SW
 	public partial class frmMain : Form
 	{
 		IList<string> usb_ports;
+		static readonly string[] languages = { "en", "es", "pt", "fr" };
 
 		public frmMain()
 		{
@@ -24,7 +25,7 @@ namespace PetReader_SW
 		private void frmMain_Load(object sender, EventArgs e)
 		{
 			LangManager.SetLang(Properties.Settings.Default.Language);
-			LangManager.ApplyCulture(this);
+			cmbLanguage.SelectedIndex = Array.IndexOf(languages, LangManager.GetLang());
 
 			List<string> ports = new List<string>(ReaderCom.AvailableConnections());
 			usb_ports = ValbelioLprUSB.AvailableConnections();
@@ -60,6 +61,15 @@ namespace PetReader_SW
 			ReaderProtocol reader = ReaderManager.Instance.ActiveDevice;
 			using (frmBluetooth f = new frmBluetooth(reader == null ? "" : reader.PortName))
 				f.ShowDialog(this);
+		}
+
+		private void cmbLanguage_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			LangManager.SetLang(languages[cmbLanguage.SelectedIndex]);
+			Properties.Settings.Default.Language = languages[cmbLanguage.SelectedIndex];
+			Properties.Settings.Default.Save();
+			LangManager.ApplyCulture(this);
+			Instance_ActiveDeviceChange(this, e);
 		}
 
 		// ReaderManager raises its events on the connection and ping threads.
