@@ -23,6 +23,8 @@ namespace PetReader_SW
 			this.btnSettings = new System.Windows.Forms.Button();
 			this.btnBluetooth = new System.Windows.Forms.Button();
 			this.cmbLanguage = new System.Windows.Forms.ComboBox();
+			this.btnUpdates = new System.Windows.Forms.Button();
+			this.progressBar = new System.Windows.Forms.ProgressBar();
 			this.SuspendLayout();
 			// 
 			// lblPort
@@ -88,6 +90,18 @@ namespace PetReader_SW
 			resources.GetString("cmbLanguage.Items3")});
 			this.cmbLanguage.SelectedIndexChanged += new System.EventHandler(this.cmbLanguage_SelectedIndexChanged);
 			// 
+			// btnUpdates
+			// 
+			resources.ApplyResources(this.btnUpdates, "btnUpdates");
+			this.btnUpdates.Name = "btnUpdates";
+			this.btnUpdates.UseVisualStyleBackColor = true;
+			this.btnUpdates.Click += new System.EventHandler(this.btnUpdates_Click);
+			// 
+			// progressBar
+			// 
+			resources.ApplyResources(this.progressBar, "progressBar");
+			this.progressBar.Name = "progressBar";
+			// 
 			// frmMain
 			// 
 			resources.ApplyResources(this, "$this");
@@ -101,10 +115,13 @@ namespace PetReader_SW
 			this.Controls.Add(this.btnSettings);
 			this.Controls.Add(this.btnBluetooth);
 			this.Controls.Add(this.cmbLanguage);
+			this.Controls.Add(this.btnUpdates);
+			this.Controls.Add(this.progressBar);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			this.MaximizeBox = false;
 			this.Name = "frmMain";
 			this.Load += new System.EventHandler(this.frmMain_Load);
+			this.Shown += new System.EventHandler(this.frmMain_Shown);
 			this.ResumeLayout(false);
 		}
 
@@ -117,5 +134,7 @@ namespace PetReader_SW
 		private System.Windows.Forms.Button btnSettings;
 		private System.Windows.Forms.Button btnBluetooth;
 		private System.Windows.Forms.ComboBox cmbLanguage;
+		private System.Windows.Forms.Button btnUpdates;
+		private System.Windows.Forms.ProgressBar progressBar;
 	}
 }

@@ -35,6 +35,11 @@ namespace PetReader_SW
 			cmbPort.Text = Properties.Settings.Default.COM_Port;
 		}
 
+		private void frmMain_Shown(object sender, EventArgs e)
+		{
+			if (SoftwareUpdater.TimeToCheck()) check_updates(false);
+		}
+
 		private void btnConnect_Click(object sender, EventArgs e)
 		{
 			btnConnect.Enabled = false;
@@ -61,6 +66,67 @@ namespace PetReader_SW
 			ReaderProtocol reader = ReaderManager.Instance.ActiveDevice;
 			using (frmBluetooth f = new frmBluetooth(reader == null ? "" : reader.PortName))
 				f.ShowDialog(this);
+		}
+
+		private void btnUpdates_Click(object sender, EventArgs e)
+		{
+			check_updates(true);
+		}
+
+		/// <summary>
+		/// Looks for a newer program, and for the connected reader's newer firmware and Bluetooth
+		/// firmware, and offers each one found for download.
+		/// </summary>
+		void check_updates(bool report_none)
+		{
+			SoftwareUpdater.UpdateLastCheckDate(DateTime.Now);
+			Properties.Settings.Default.Save();
+
+			bool found = false;
+			SoftwareUpdater.UpdateInformation info;
+			SoftwareUpdater updater = new SoftwareUpdater(Application.ProductName, Application.ProductVersion, new VersionStringCompare());
+			if (updater.FindUpdate(out info)) found = offer(updater, Application.ProductName + " " + info.Version, info.Message, info.FileUri, null);
+
+			ReaderProtocol reader = ReaderManager.Instance.ActiveDevice;
+			if (reader != null)
+				foreach (IReaderReprogram u in reader.Updateables())
+				{
+					updater = new SoftwareUpdater(u.FolderName, u.GetCurrentVersion(), u.VersionComparer(), reader.HardwareVersion, u.GetCurrentBtVersion());
+					if (updater.FindUpdate(out info)) found = offer(updater, u.Name + " " + info.Version, info.Message, info.FileUri, null);
+					updater = new SoftwareUpdater(u.FolderName, u.GetCurrentVersion(), u.VersionComparer(), reader.HardwareVersion, u.GetCurrentBtVersion());
+					if (updater.FindBtUpdate(out info)) found = offer(updater, "Bluetooth " + info.VersionBt, info.Message, info.FileUriBt, reader.PortName);
+				}
+
+			if (!found && report_none) MessageBox.Show(this, LangManager.GetLabel("NoUpdate"), btnUpdates.Text);
+		}
+
+		/// <summary>
+		/// A Bluetooth firmware (bt_port set) is sent to the reader on that port once downloaded.
+		/// </summary>
+		bool offer(SoftwareUpdater updater, string name, string notes, string uri, string bt_port)
+		{
+			if (MessageBox.Show(this, string.Format(LangManager.GetLabel("UpdateFound"), name, notes), btnUpdates.Text, MessageBoxButtons.YesNo) != DialogResult.Yes) return true;
+
+			updater.Progress += (s, e) => BeginInvoke((MethodInvoker)delegate { progressBar.Value = e.ProgressPercentage; });
+			updater.DownloadComplete += (s, e) => BeginInvoke((MethodInvoker)delegate { download_complete(e, bt_port); });
+			updater.StartDownload(uri);
+			return true;
+		}
+
+		void download_complete(DownloadCompleteEventArgs e, string bt_port)
+		{
+			progressBar.Value = 0;
+			if (!e.Successful)
+				MessageBox.Show(this, e.Error, btnUpdates.Text);
+			else if (bt_port == null)
+				MessageBox.Show(this, string.Format(LangManager.GetLabel("Downloaded"), e.Filename), btnUpdates.Text);
+			else
+			{
+				// The reader lets go of its port so the firmware can be sent over it.
+				ReaderManager.Instance.RemoveDevice();
+				using (BluetoothUpdate f = new BluetoothUpdate(e.Filename, bt_port))
+					f.ShowDialog(this);
+			}
 		}
 
 		private void cmbLanguage_SelectedIndexChanged(object sender, EventArgs e)
