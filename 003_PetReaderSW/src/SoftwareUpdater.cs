@@ -342,7 +342,7 @@ namespace PetReader_SW
             if (e.Error == null)
             {
                 string tempArch = string.Empty;
-                string curr_path = download_filename.Substring(0, download_filename.LastIndexOf('\\')+1);
+                string curr_path = download_filename.Substring(0, download_filename.LastIndexOf(Path.DirectorySeparatorChar)+1);
                 string subdirVersion = null;
 
                 string ext = download_uri.Substring(download_uri.LastIndexOf('.'));
@@ -351,9 +351,13 @@ namespace PetReader_SW
                 {
                     tempArch = download_uri.Substring(download_uri.IndexOf("Tests/") + 6);
                 }
-                else
+                else if (download_uri.Contains("Update/"))
                 {
                     tempArch = download_uri.Substring(download_uri.IndexOf("Update/") + 7);
+                }
+                else
+                {
+                    tempArch = download_uri.Substring(download_uri.LastIndexOf("firmware/") + 9);
                 }
 
                 subdirVersion = tempArch.Substring(0, tempArch.IndexOf("/"));
