@@ -85,16 +85,28 @@ namespace PetReader_SW
 			bool found = false;
 			SoftwareUpdater.UpdateInformation info;
 			SoftwareUpdater updater = new SoftwareUpdater(Application.ProductName, Application.ProductVersion, new VersionStringCompare());
-			if (updater.FindUpdate(out info)) found = offer(updater, Application.ProductName + " " + info.Version, info.Message, info.FileUri, null);
+			if (updater.FindUpdate(out info))
+			{
+				found = true;
+				offer(updater, Application.ProductName + " " + info.Version, info.Message, info.FileUri, null);
+			}
 
 			ReaderProtocol reader = ReaderManager.Instance.ActiveDevice;
 			if (reader != null)
 				foreach (IReaderReprogram u in reader.Updateables())
 				{
 					updater = new SoftwareUpdater(u.FolderName, u.GetCurrentVersion(), u.VersionComparer(), reader.HardwareVersion, u.GetCurrentBtVersion());
-					if (updater.FindUpdate(out info)) found = offer(updater, u.Name + " " + info.Version, info.Message, info.FileUri, null);
+					if (updater.FindUpdate(out info))
+					{
+						found = true;
+						offer(updater, u.Name + " " + info.Version, info.Message, info.FileUri, null);
+					}
 					updater = new SoftwareUpdater(u.FolderName, u.GetCurrentVersion(), u.VersionComparer(), reader.HardwareVersion, u.GetCurrentBtVersion());
-					if (updater.FindBtUpdate(out info)) found = offer(updater, "Bluetooth " + info.VersionBt, info.Message, info.FileUriBt, reader.PortName);
+					if (updater.FindBtUpdate(out info))
+					{
+						found = true;
+						offer(updater, "Bluetooth " + info.VersionBt, info.Message, info.FileUriBt, reader.PortName);
+					}
 				}
 
 			if (!found && report_none) MessageBox.Show(this, LangManager.GetLabel("NoUpdate"), btnUpdates.Text);
@@ -103,14 +115,13 @@ namespace PetReader_SW
 		/// <summary>
 		/// A Bluetooth firmware (bt_port set) is sent to the reader on that port once downloaded.
 		/// </summary>
-		bool offer(SoftwareUpdater updater, string name, string notes, string uri, string bt_port)
+		void offer(SoftwareUpdater updater, string name, string notes, string uri, string bt_port)
 		{
-			if (MessageBox.Show(this, string.Format(LangManager.GetLabel("UpdateFound"), name, notes), btnUpdates.Text, MessageBoxButtons.YesNo) != DialogResult.Yes) return true;
+			if (MessageBox.Show(this, string.Format(LangManager.GetLabel("UpdateFound"), name, notes), btnUpdates.Text, MessageBoxButtons.YesNo) != DialogResult.Yes) return;
 
 			updater.Progress += (s, e) => BeginInvoke((MethodInvoker)delegate { progressBar.Value = e.ProgressPercentage; });
 			updater.DownloadComplete += (s, e) => BeginInvoke((MethodInvoker)delegate { download_complete(e, bt_port); });
 			updater.StartDownload(uri);
-			return true;
 		}
 
 		void download_complete(DownloadCompleteEventArgs e, string bt_port)
