@@ -22,9 +22,9 @@ namespace GarlaFen
                 string response;
 				if (!_connection.Command("i\r", 500, out response, 50))
 					return string.Empty;
-                // Drops the leading character of the reply and returns the rest unchanged; an
-                // empty reply would throw here.
-                response = response.Substring(1);
+                // Drops the line end and the leading character of the reply; an empty reply
+                // would throw here.
+                response = response.Trim().Substring(1);
                 return response;
 			} 
 		}
