@@ -339,15 +339,12 @@ namespace GarlaFen
             char[] separators = new char[] { ':', ' ', '.', '(', ')' };
             string[] ResultParts = Result.Split(separators);
 
+            // Converts 12-hour time to 24-hour time, so 3 PM becomes 15, 12 PM stays 12 and 12 AM
+            // becomes 0.
+            int Hour = Int32.Parse(ResultParts[1]) % 12;
             if (ResultParts[3].Contains("PM"))
-            {
-                int Hour = Int32.Parse(ResultParts[1]);
                 Hour += 12;
-                // Converts 12-hour time to 24-hour time, so 3 PM becomes 15 and 12 PM stays 12. 12
-                // AM is left as 12, not 0.
-                if (Hour == 24) Hour = 12;
-                ResultParts[1] = Hour.ToString();
-            }
+            ResultParts[1] = Hour.ToString();
             // Keeps only the two digits of the seconds and drops the AM/PM suffix.
             ResultParts[3]=ResultParts[3].Substring(0,2);
             dt = new DateTime(Int32.Parse(ResultParts[6]),
