@@ -445,7 +445,7 @@ namespace GarlaFen
             if (rps == "")
                 return null;
 
-            return rps.Split('\r'); //profile name delimited by carriage return
+            return rps.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries); //profile name delimited by line ends
         }
 
         public bool LoadProfile(string idx)
