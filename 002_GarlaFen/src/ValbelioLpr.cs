@@ -175,6 +175,7 @@ namespace GarlaFen
 
             files = new List<ReaderFile>();
             files.Add(new ReaderFile("Session 1", "1", count: GetTagCount()));
+            file_cache.Clear();
 
             return files.ToArray();
         }
