@@ -1257,7 +1257,7 @@ namespace GarlaFen
 
     public class HprLiteSWUpdate : ValbelioSWUpdate
     {
-        public string FolderName { get { return "HprLite"; } }
+        public override string FolderName { get { return "HprLite"; } }
 
         /// <summary>
         /// These vendor and product IDs identify the HID bootloader device used for reprogramming.
