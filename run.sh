@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Builds the solution and starts PetReader_SW with a simulated LPR reader on COM7 (socat pty pair,
-# pty shim, per-run Mono registry), on $DISPLAY or under xvfb-run. "bash run.sh test" runs the tests.
+# pty shim, per-run Mono registry), on $DISPLAY or under xvfb-run. "bash run.sh test" runs the tests;
+# "bash run.sh example [model]" runs the library example against the reader model (LPR, HPR-Lite, GPR+, RS430, 9000).
 set -e
 cd "$(dirname "$0")"
 root=$PWD
@@ -15,7 +16,8 @@ mkdir -p "$MONO_REGISTRY_PATH/LocalMachine/hardware/devicemap/serialcomm"
 echo '<values><value name="\Device\Serial0" type="string">COM7</value></values>' > "$MONO_REGISTRY_PATH/LocalMachine/hardware/devicemap/serialcomm/values.xml"
 socat -d -d pty,raw,echo=0,link="$run/COM7" pty,raw,echo=0,link="$run/COM7.dev" 2> "$run/socat.log" & socat=$!
 until grep -q "starting data transfer loop" "$run/socat.log"; do sleep 0.1; done
-mono stubs/ReaderSimulator/bin/Debug/net48/ReaderSimulator.exe "$run/COM7.dev" > "$run/simulator.log" & sim=$!
+mono stubs/ReaderSimulator/bin/Debug/net48/ReaderSimulator.exe "$run/COM7.dev" "${2:-LPR}" > "$run/simulator.log" & sim=$!
 echo "Run folder (Trace.txt, simulator.log): $run"
 cd "$run"
+[ "$1" = example ] && { env LD_PRELOAD="$run/ptyshim.so" mono "$root/examples/ReaderExample/bin/Debug/net48/ReaderExample.exe" COM7; exit; }
 $x env LD_PRELOAD="$run/ptyshim.so" mono "$root/003_PetReaderSW/src/bin/Debug/net48/PetReader_SW.exe"
