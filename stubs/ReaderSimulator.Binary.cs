@@ -27,7 +27,6 @@ namespace Stubs
         Action<byte[], int> raw;
         readonly StringBuilder typed = new StringBuilder();
         readonly List<byte> input = new List<byte>();
-        TimeSpan clock = TimeSpan.Zero;
         byte[] download;
         List<byte> upload;
         bool erase_asked;
@@ -45,11 +44,12 @@ namespace Stubs
         void send(IEnumerable<byte> bytes)
         {
             byte[] b = bytes.ToArray();
-            tx.Write(b, 0, b.Length);
-            tx.Flush();
+            lock (tx)
+            {
+                tx.Write(b, 0, b.Length);
+                tx.Flush();
+            }
         }
-
-        void send(string text) { send(latin1.GetBytes(text)); }
 
         void sample_sessions()
         {
@@ -102,10 +102,10 @@ namespace Stubs
             commands["+vr"] = a => { Variable v = find(a); return v == null ? "ERR (10)" : "OK(" + v.Value + ")"; };
             commands["+vw"] = write_variable;
             commands["+Default"] = a => { Variables.ForEach(v => v.Value = v.Default); return "OK"; };
-            commands["d"] = a => "D-" + DateTime.Now.Add(clock).ToString("yy/MM/dd", inv);
-            commands["t"] = a => "T-" + DateTime.Now.Add(clock).ToString("HH:mm:ss", inv);
-            commands["D"] = a => set_clock(a, "yyMMdd");
-            commands["T"] = a => set_clock(a, "HHmmss");
+            commands["d"] = a => "D-" + now().ToString("yy/MM/dd", inv);
+            commands["t"] = a => "T-" + now().ToString("HH:mm:ss", inv);
+            commands["D"] = a => set_clock(a, "yyMMdd", d => d.Date + now().TimeOfDay) == "OK" ? commands["d"]("") : "?";
+            commands["T"] = a => set_clock(a, "HHmmss", t => now().Date + t.TimeOfDay) == "OK" ? commands["t"]("") : "?";
             add(4, "", 1, 0, 1, "Buzzer", "1");
             add(200, "", 1, 0, 1, "Vibrator", "1");
             add(201, "", 3, 0, 1, "Keypad", "0");
@@ -114,18 +114,6 @@ namespace Stubs
             add(204, "", 3, 0, 2, "ID Code Format", "0");
             add(205, "", 1, 0, 1, "Temperature Transmission", "0");
             add(206, "", 3, 0, 1, "Temperature Unit", "1");
-        }
-
-        /// <summary>
-        /// Sets the date or the time of the reader's clock and answers with the new value.
-        /// </summary>
-        string set_clock(string value, string format)
-        {
-            DateTime t, now = DateTime.Now.Add(clock);
-            if (!DateTime.TryParseExact(value.Trim(), format, inv, DateTimeStyles.None, out t)) return "?";
-            bool date = format == "yyMMdd";
-            clock = (date ? t.Date + now.TimeOfDay : now.Date + t.TimeOfDay) - DateTime.Now;
-            return date ? commands["d"]("") : commands["t"]("");
         }
 
         void rs320()
