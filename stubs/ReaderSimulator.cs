@@ -83,6 +83,7 @@ namespace Stubs
             unit_id = "UNITID(LPR)";
             info = "Serial: 10012345\r\nModel: LPR\r\nFW version: 1.2.3\r\nP/N: 900-0100-01\r\nBT FW: 7.1.15-c\r\nBT HW: BT121";
             text_commands();
+            commands["boot"] = a => enter_bootloader("25E5 0001");
             valbelio_commands();
             add(1, "Reader.Basic", 1, 0, 1, "Use Field Names", "0");
             add(4, "Reader.Basic", 3, 0, 60, "Auto Off Time", "10");
@@ -149,6 +150,18 @@ namespace Stubs
             commands["get_time"] = a => now().ToString("HHmmss");
             commands["set_date"] = a => set_clock(a, "yyMMdd", d => d.Date + now().TimeOfDay);
             commands["set_time"] = a => set_clock(a, "HHmmss", t => now().Date + t.TimeOfDay);
+        }
+
+        /// <summary>
+        /// The reader shows up as its bootloader USB device in the run's USB devices file (see
+        /// USBClass.cs); the flasher writes the firmware to flash.bin beside that file.
+        /// </summary>
+        string enter_bootloader(string ids)
+        {
+            string list = Environment.GetEnvironmentVariable("PETREADER_USB_DEVICES");
+            if (string.IsNullOrEmpty(list)) return "ERR (1)";
+            File.AppendAllText(list, ids + " HIDClass " + Path.Combine(Path.GetDirectoryName(Path.GetFullPath(list)), "flash.bin") + "\n");
+            return "OK";
         }
 
         DateTime now()
