@@ -28,5 +28,35 @@ namespace Tests
 			Assert.True(ValbelioLprSWUpdate.ReadyToReprogram());
 			Environment.SetEnvironmentVariable("PETREADER_USB_DEVICES", null);
 		}
-	}
+	
+		[Fact]
+		public void UsbLprOffersFirmwareUpdateThatFlashesTheFileIntoItsBootloader()
+		{
+			string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+			string firmware = Path.Combine(dir, "lpr.bin");
+			File.WriteAllBytes(firmware, new byte[] { 1, 2, 3, 250 });
+			File.WriteAllText(Path.Combine(dir, "usb.txt"), "25E5 0010 Ports COM8\n");
+			Environment.SetEnvironmentVariable("PETREADER_USB_DEVICES", Path.Combine(dir, "usb.txt"));
+			try
+			{
+				using (new SimulatedReader("COM8"))
+				{
+					Assert.Equal(new[] { "COM8" }, ValbelioLprUSB.AvailableConnections());
+					var link = new ValbelioLprUSB("COM8");
+					var reader = new ValbelioLpr();
+					Assert.True(link.Open() && reader.Connect(link));
+					IReaderReprogram update = Assert.Single(reader.Updateables());
+					Assert.Equal("1.2.3", update.GetCurrentVersion());
+					Assert.True(update.StartReprogram(firmware));
+					Assert.False(link.Connected);
+					Assert.Equal(File.ReadAllBytes(firmware), File.ReadAllBytes(Path.Combine(dir, "flash.bin")));
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("PETREADER_USB_DEVICES", null);
+				Directory.Delete(dir, true);
+			}
+		}
+}
 }
