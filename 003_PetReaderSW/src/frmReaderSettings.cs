@@ -441,7 +441,8 @@ namespace PetReader_SW
 		private void f_FormClosed(object sender, FormClosedEventArgs e)
 		{
 			// If no reader remains once the dialog closes, the last successful connection is
-			// retried.
+			// retried; the closed form no longer follows the active device.
+			ReaderManager.Instance.ActiveDeviceChange -= Instance_ActiveDeviceChange;
 			if (ReaderManager.Instance.ActiveDevice == null)
 				ReaderManager.Instance.ReconnectLastConnection();
 		}
