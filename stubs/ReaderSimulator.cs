@@ -102,7 +102,7 @@ namespace Stubs
             add(330, "Bluetooth.Radio", 1, 0, 1, "BLE Communication", "0");
             add(331, "Bluetooth.Radio", 7, 0, 0, "BLE TX Power", "High", "Low", "High");
             add(335, "Bluetooth.Radio", 4, 0, 3600, "Communication Inactivity Timeout", "300");
-            Sessions[1] = new List<string> { "982000123456789,260105093000", "982000123456790,260105093512" };
+            Sessions[1] = new List<string> { "982000123456789,260105093000", "982000123456790,310105093512" };
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace Stubs
         {
             commands["get_date"] = a => now().ToString("yyMMdd");
             commands["get_time"] = a => now().ToString("HHmmss");
-            commands["set_date"] = a => set_clock(a, "yyMMdd", d => d.Date + now().TimeOfDay);
+            commands["set_date"] = a => set_clock("20" + a.Trim(), "yyyyMMdd", d => d.Date + now().TimeOfDay);
             commands["set_time"] = a => set_clock(a, "HHmmss", t => now().Date + t.TimeOfDay);
         }
 
@@ -357,7 +357,7 @@ namespace Stubs
         {
             long s;
             t = DateTime.MinValue;
-            if (!epoch_seconds) return DateTime.TryParseExact(text, "yyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out t);
+            if (!epoch_seconds) return DateTime.TryParseExact("20" + text, "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out t);
             if (!long.TryParse(text, out s)) return false;
             t = new DateTime(1970, 1, 1).AddSeconds(s);
             return true;
@@ -384,7 +384,7 @@ namespace Stubs
         void session(int id, string name, string[] fields, params string[] tags)
         {
             Sessions[id] = tags.ToList();
-            Headers[id] = new Header { Name = name, Fields = fields, Created = DateTime.ParseExact(tags[0].Split(',')[1], "yyMMddHHmmss", CultureInfo.InvariantCulture) };
+            Headers[id] = new Header { Name = name, Fields = fields, Created = DateTime.ParseExact("20" + tags[0].Split(',')[1], "yyyyMMddHHmmss", CultureInfo.InvariantCulture) };
         }
 
         /// <summary>

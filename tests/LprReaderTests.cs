@@ -72,7 +72,7 @@ namespace Tests
                 Assert.Equal(2, session.Count);
                 TagRead[] tags = reader.GetFile(session);
                 Assert.Equal("982000123456789", tags[0].Tag.ToString(RfidDisplayFormat._15Digit));
-                Assert.Equal(new System.DateTime(2026, 1, 5, 9, 35, 12), tags[1].Timestamp);
+                Assert.Equal(new System.DateTime(2031, 1, 5, 9, 35, 12), tags[1].Timestamp);
                 Assert.True(reader.ClearMemory());
                 Assert.Equal(0, reader.GetFileList().Single().Count);
                 reader.Disconnect();

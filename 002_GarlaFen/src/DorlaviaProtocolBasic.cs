@@ -200,7 +200,7 @@ namespace GarlaFen
                 string[] vals = line.Trim().Split(',');
                 DateTime ts;
                 DateTime? timestamp = null;
-                if (vals.Length > 1 && DateTime.TryParseExact(vals[1].Trim(), "yyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out ts))
+                if (vals.Length > 1 && DateTime.TryParseExact("20" + vals[1].Trim(), "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out ts))
                     timestamp = ts;
                 string[] fields = new string[Math.Max(vals.Length - 2, 0)];
                 for (int i = 0; i < fields.Length; i++) fields[i] = vals[i + 2].Trim().Trim('"');
