@@ -24,6 +24,8 @@ namespace PetReader_SW
 
 		private void frmMain_Load(object sender, EventArgs e)
 		{
+			// Mono saves a string setting still at its default as empty; set, the port is kept for the next start.
+			Properties.Settings.Default.COM_Port = Properties.Settings.Default.COM_Port;
 			LangManager.SetLang(Properties.Settings.Default.Language);
 			cmbLanguage.SelectedIndex = Array.IndexOf(languages, LangManager.GetLang());
 
