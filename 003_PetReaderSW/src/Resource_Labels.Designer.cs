@@ -99,6 +99,12 @@ namespace PetReader_SW {
             }
         }
         
+        internal static string MessageBoxFirmwareUpdateFinished_textFail {
+            get {
+                return ResourceManager.GetString("MessageBoxFirmwareUpdateFinished_textFail", resourceCulture);
+            }
+        }
+        
         internal static string MessageBoxFirmwareUpdateFinished_textPass {
             get {
                 return ResourceManager.GetString("MessageBoxFirmwareUpdateFinished_textPass", resourceCulture);

@@ -19,6 +19,7 @@ namespace PetReader_SW
         private string _path;
         private string _portName;
         private YModem _yModem;
+        private bool _passed;
         public string receivedString;
 
         public BluetoothUpdate(string binFilePath, string portName)
@@ -41,11 +42,12 @@ namespace PetReader_SW
         private void Bgw_SendFirmware_DoWork(object sender, DoWorkEventArgs e)
         {
             // Up to three attempts. The first success stops the loop; after three failures the
-            // worker still completes and the form closes.
+            // worker still completes, the form closes and reports the failure.
             for (int i = 0; i < 3; i++)
             {
                 if(this._yModem.sendBinaryFile(_path))
                 {
+                    e.Result = true;
                     break;
                 }
                 else
@@ -58,6 +60,7 @@ namespace PetReader_SW
 
         private void Bgw_SendFirmware_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            _passed = e.Error == null && Equals(e.Result, true);
             this._yModem.Dispose();
             this.Close();
         }
@@ -97,7 +100,7 @@ namespace PetReader_SW
 
         private void BluetoothUpdate_FormClosed(object sender, FormClosedEventArgs e)
         {
-            MessageBox.Show(this, Resource_Labels.MessageBoxFirmwareUpdateFinished_textPass, Resource_Labels.MessageBoxFirmwareUpdateFinished_title, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+            MessageBox.Show(this, _passed ? Resource_Labels.MessageBoxFirmwareUpdateFinished_textPass : Resource_Labels.MessageBoxFirmwareUpdateFinished_textFail, Resource_Labels.MessageBoxFirmwareUpdateFinished_title, MessageBoxButtons.OK, _passed ? MessageBoxIcon.Asterisk : MessageBoxIcon.Error);
         }
 
         protected override void Dispose(bool disposing)
