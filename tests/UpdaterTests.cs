@@ -9,7 +9,7 @@ namespace Tests
 {
 	public class UpdaterTests
 	{
-		static SoftwareUpdater.UpdateInformation find(string company, string pn, string fw, string bt, bool find_bt, out bool found)
+		static SoftwareUpdater.UpdateInformation find(string company, string pn, string fw, string bt, bool find_bt, out bool found, string hardware = "900-0100-01", string more = "")
 		{
 			string dir = Path.Combine(Application.StartupPath, "firmware", "TestLpr");
 			Directory.CreateDirectory(Path.Combine(dir, "1.3.0"));
@@ -17,11 +17,11 @@ namespace Tests
 			{
 				File.WriteAllText(Path.Combine(dir, "versions.xml"), "<VERSIONS>\n<VERSION>\n<COMPANY>" + company + "</COMPANY>\n<PN>" + pn +
 					"</PN>\n<SWMIN>1.0.0.0</SWMIN>\n<NUMBER>1.3.0</NUMBER>\n<FILE>lpr_1.3.0.hex</FILE>\n<DETAILS>notes.txt</DETAILS>\n" +
-					"<BTFILE>bt_7.2.00-c.bin</BTFILE>\n<BTDETAILS>bt.txt</BTDETAILS>\n</VERSION>\n</VERSIONS>\n");
+					"<BTFILE>bt_7.2.00-c.bin</BTFILE>\n<BTDETAILS>bt.txt</BTDETAILS>\n</VERSION>\n" + more + "</VERSIONS>\n");
 				File.WriteAllText(Path.Combine(dir, "1.3.0", "notes.txt"), "Firmware notes");
 				File.WriteAllText(Path.Combine(dir, "1.3.0", "bt.txt"), "Bluetooth notes");
 				SoftwareUpdater.UpdateInformation info;
-				SoftwareUpdater updater = new SoftwareUpdater("TestLpr", fw, new VersionStringCompare(), "900-0100-01", bt);
+				SoftwareUpdater updater = new SoftwareUpdater("TestLpr", fw, new VersionStringCompare(), hardware, bt);
 				found = find_bt ? updater.FindBtUpdate(out info) : updater.FindUpdate(out info);
 				return info;
 			}
@@ -50,10 +50,29 @@ namespace Tests
 			Assert.False(found);
 			find("all", "900-0100", "1.2.3", "7.2.00", true, out found);
 			Assert.False(found);
+			info = find("all", "900-0100", "1.3.0", "7.1.15", true, out found);
+			Assert.True(found);
+			Assert.Equal("7.2.00", info.VersionBt);
 			find("all", "800-0001", "1.2.3", "7.1.15", false, out found);
 			Assert.False(found);
 			find("Another Company", "900-0100", "1.2.3", "7.1.15", false, out found);
 			Assert.False(found);
+
+			// The program's own check names no hardware and takes the first version listed.
+			info = find("all", "all", "1.2.3", "7.1.15", false, out found, "", "<VERSION>\n<COMPANY>all</COMPANY>\n<NUMBER>1.1.0</NUMBER>\n</VERSION>\n");
+			Assert.True(found);
+			Assert.Equal("1.3.0", info.Version);
+		}
+
+		[Fact]
+		public void BluetoothFirmwareSendThatFailsIsReportedAsFailed()
+		{
+			using (SimulatedReader sim = new SimulatedReader())
+				Assert.Equal(new[] { Resource_Labels.MessageBoxFirmwareUpdateFinished_textFail }, ProgramTests.message_boxes(() =>
+				{
+					using (BluetoothUpdate f = new BluetoothUpdate(Path.Combine(sim.Folder, "missing.bin"), sim.Port))
+						f.ShowDialog();
+				}));
 		}
 
 		[Theory]

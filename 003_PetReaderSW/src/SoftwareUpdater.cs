@@ -57,7 +57,7 @@ namespace PetReader_SW
                 DateTime dt = DateTime.Now;
                 DateTime dtCheck = Properties.Settings.Default.Updates_LastCheck;
 
-                int numDaysAllowed = (7 * (int)frequency) + 1;
+                int numDaysAllowed = frequency == Update_freq.Update_Weekly ? 7 : 30;
                 TimeSpan diff = dt - dtCheck;
                 if (diff.Days >= numDaysAllowed)
                     return true;
@@ -89,14 +89,15 @@ namespace PetReader_SW
             string downloadUrl = GetUri(Application.StartupPath);
             try
             {
-                WebClient w = new WebClient();
-                Stream s = w.OpenWrite(string.Format("{0}Logs/{1}.txt", downloadUrl, Guid.NewGuid()));
-                StreamWriter writer = new StreamWriter(s);
+                using (WebClient w = new WebClient())
+                using (Stream s = w.OpenWrite(string.Format("{0}Logs/{1}.txt", downloadUrl, Guid.NewGuid())))
+                using (StreamWriter writer = new StreamWriter(s))
+                {
+                    writer.WriteLine("{0},{1},{2},{3},{4},{5}", DateTime.Now.ToShortDateString(), serial, sw_version, old_fw_version, new_fw_version, hw_version);
 
-                writer.WriteLine("{0},{1},{2},{3},{4},{5}", DateTime.Now.ToShortDateString(), serial, sw_version, old_fw_version, new_fw_version, hw_version);
-
-                writer.Close();
-                s.Close();
+                    writer.Close();
+                    s.Close();
+                }
             }
             catch (Exception e)
             {
@@ -255,7 +256,7 @@ namespace PetReader_SW
                         new_version = GetNewVersion(newVersionList);
                     }
                     s.Close();
-                    if (!(version_compare.Compare(new_version.version, current_ver) > 0))
+                    if (!(version_compare.Compare(new_version.btVersion, current_bt_ver) > 0))
                     {
                         new_version = null;
                         return false;
@@ -302,8 +303,9 @@ namespace PetReader_SW
         private NewVersion GetNewVersion(List<NewVersion> newVersionList)
         {
             NewVersion o = null;
-            string app_part_number = hardware_ver.Substring(0, 5);
-            string app_revision = hardware_ver.Substring(7, 2);
+            // With no hardware given, every version's file fits and the first listed is taken.
+            string app_part_number = hardware_ver.Length > 0 ? hardware_ver.Substring(0, 5) : "";
+            string app_revision = hardware_ver.Length > 0 ? hardware_ver.Substring(7, 2) : "";
 
             
             foreach (NewVersion n in newVersionList)
@@ -405,7 +407,7 @@ namespace PetReader_SW
 
             while (reader.Read())
             {
-                reader.ReadToFollowing("VERSION");
+                if (!reader.IsStartElement("VERSION")) reader.ReadToFollowing("VERSION");
                 if (reader.NodeType == XmlNodeType.None)
                 {
                     break;
@@ -427,7 +429,7 @@ namespace PetReader_SW
                             {
                                 case "COMPANY":
                                     {
-                                        new_version.company = reader.ReadElementContentAsString();
+                                        new_version.company = reader.ReadString();
                                         Trace.WriteLine(String.Format("new_version.company: {0}", new_version.company));
                                         if (!companyName.StartsWith(new_version.company) && (new_version.company.ToLower() != "all") && new_version.company.ToUpper() != "PRIBEFEN")
                                         {
@@ -439,7 +441,7 @@ namespace PetReader_SW
                                     }
                                 case "REGION":
                                     {
-                                        string region = reader.ReadElementContentAsString();
+                                        string region = reader.ReadString();
                                         if (region == "Global")
                                         {
                                             new_version.localization = region;
@@ -449,7 +451,7 @@ namespace PetReader_SW
 
                                 case "PN":
                                     {
-                                        string part_number = reader.ReadElementContentAsString();
+                                        string part_number = reader.ReadString();
                                         if (hardware_ver.Contains(part_number) && hardware_ver.Length > 0 || part_number.ToLower() == "all")
                                             new_version.compatible_hw = true;
 
@@ -457,7 +459,7 @@ namespace PetReader_SW
                                     }
 
                                 case "SWMIN":
-                                    new_version.min_sw_version = reader.ReadElementContentAsString();
+                                    new_version.min_sw_version = reader.ReadString();
                                     if(IsNewerVersion(assembly_version, new_version.min_sw_version, false))
                                         new_version.compatible_sw = false; //The min version is newer than the current sw version
                                     else
@@ -465,14 +467,14 @@ namespace PetReader_SW
                                     break;
 
                                 case "NUMBER":
-                                    new_version.version = reader.ReadElementContentAsString();
+                                    new_version.version = reader.ReadString();
                                     break;
 
                                 case "DATE":
                                     break;
 
                                 case "BTFILE":
-                                    new_version.btFilename = reader.ReadElementContentAsString();
+                                    new_version.btFilename = reader.ReadString();
                                     if (!String.IsNullOrEmpty(new_version.btFilename))
                                     {
                                         new_version.btVersion = new_version.btFilename.Substring(new_version.btFilename.IndexOf('_') + 1, 6);
@@ -481,7 +483,7 @@ namespace PetReader_SW
 
                                 case "FILE":
                                     {
-                                        string file = reader.ReadElementContentAsString();
+                                        string file = reader.ReadString();
                                         if (new_version.company.Equals("PRIBEFEN"))
                                         {
                                             if (file.Contains("30017")) //Only pure devices need the bootloader.
@@ -502,11 +504,11 @@ namespace PetReader_SW
                                     break;
 
                                 case "DETAILS":
-                                    new_version.releaseNotes = reader.ReadElementContentAsString();
+                                    new_version.releaseNotes = reader.ReadString();
                                     break;
 
                                 case "BTDETAILS":
-                                    new_version.btReleaseNotes = reader.ReadElementContentAsString();
+                                    new_version.btReleaseNotes = reader.ReadString();
                                     break;
                             }
                             break;
