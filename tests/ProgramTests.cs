@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using GarlaFen;
@@ -25,6 +28,47 @@ namespace Tests
 			ReaderManager.Instance.ConnectionMessage -= message;
 			ReaderManager.Instance.ConnectionResult -= result;
 			return messages;
+		}
+
+		/// <summary>
+		/// Runs show while a timer closes each message box it opens, and gives the boxes' texts.
+		/// </summary>
+		internal static List<string> message_boxes(Action show)
+		{
+			List<string> texts = new List<string>();
+			FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic).GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+			using (System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 })
+			{
+				closer.Tick += (s, e) =>
+				{
+					foreach (Form m in Application.OpenForms.Cast<Form>().Where(m => text.DeclaringType.IsInstanceOfType(m)).ToArray())
+					{
+						texts.Add((string)text.GetValue(m));
+						m.Close();
+					}
+				};
+				closer.Start();
+				show();
+			}
+			return texts;
+		}
+
+		[Fact]
+		public void UiThreadExceptionIsTracedAndShown()
+		{
+			StringWriter trace = new StringWriter();
+			TextWriterTraceListener listener = new TextWriterTraceListener(trace);
+			Trace.Listeners.Add(listener);
+			MethodInfo handler = typeof(frmMain).Assembly.GetType("PetReader_SW.Program").GetMethod("Application_ThreadException", BindingFlags.NonPublic | BindingFlags.Static);
+			try
+			{
+				Assert.Equal(new[] { "Port lost" }, message_boxes(() => handler.Invoke(null, new object[] { null, new ThreadExceptionEventArgs(new InvalidOperationException("Port lost")) })));
+				Assert.Contains("InvalidOperationException: Port lost", trace.ToString());
+			}
+			finally
+			{
+				Trace.Listeners.Remove(listener);
+			}
 		}
 
 		[Fact]
@@ -56,6 +100,9 @@ namespace Tests
 			LangManager.SetLang("es");
 			try
 			{
+				// The settings form's resources give its controls sizes but no locations.
+				using (frmReaderSettings f = new frmReaderSettings())
+					LangManager.ApplyCulture(f);
 				using (SimulatedReader sim = new SimulatedReader())
 				{
 					Assert.Contains("Obteniendo la configuración...", connect(new ReaderCom(sim.Port, 9600), true));
@@ -102,7 +149,8 @@ namespace Tests
 		[InlineData(7, 1, 2, "2 (On)", "1 (Off)", "2 (On)", "3 (Max)")]
 		[InlineData(10, 0, 8, "\"LPR-0001\"", "Barn", "LPR-0001", "LPR-00001")]
 		[InlineData(11, 6, 6, "0011AABBCCDD", "0011AABBCCDE", "0011AABBCCDD", "0011AABBCCZZ")]
-		public void ConfigUIFlagsChangedAndBadInput(int type, int min, int max, string value, string changed, string same, string bad)
+		[InlineData(4, 0, 4294967295, "3000000000", "3000000001", "3000000000", "4294967296")]
+		public void ConfigUIFlagsChangedAndBadInput(int type, long min, long max, string value, string changed, string same, string bad)
 		{
 			DorlaviaConfigVariable variable = new DorlaviaConfigVariable(string.Join("\t", 1, "A", type, min, max, "N", value));
 			variable.AddOption(1, "Off");

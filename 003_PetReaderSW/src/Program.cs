@@ -49,6 +49,8 @@ namespace PetReader_SW
 		}
         static void Application_ThreadException(object sender, ThreadExceptionEventArgs e)
 		{
+			Trace.WriteLine(e.Exception.ToString());
+			MessageBox.Show(e.Exception.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
 		}
     }
 }

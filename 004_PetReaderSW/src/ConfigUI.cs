@@ -131,11 +131,11 @@ namespace PetReader_SW
             box.Bold = false;
             Modified= false;
             // Error and bold are cleared first, so each edit is judged from a clean state.
-            if(!int.TryParse(box.Value, out int val) || val < Variable.Min || val > Variable.Max)
+            if(!long.TryParse(box.Value, out long val) || val < Variable.Min || val > Variable.Max)
             {
                 box.Error = true;
             }
-            else if (val != int.Parse(Variable.Value))
+            else if (val != long.Parse(Variable.Value))
             {
                 box.Bold = true;
                 Modified = true;

@@ -122,13 +122,13 @@ namespace PetReader_SW
                 }
                 if (fields[i].FieldType.GetProperty("Location", typeof(System.Drawing.Point)) != null)
                 {
-                    Point p = (Point)cr.GetObject(fields[i].Name + ".Location");
+                    Point? p = (Point?)cr.GetObject(fields[i].Name + ".Location");
 
                     if (p != null) fields[i].FieldType.InvokeMember("Location", BindingFlags.SetProperty, null, fields[i].GetValue(form), new object[] { p });
                 }
                 if (fields[i].FieldType.GetProperty("Size", typeof(System.Drawing.Size)) != null)
                 {
-                    Size sz = (Size)cr.GetObject(fields[i].Name + ".Size");
+                    Size? sz = (Size?)cr.GetObject(fields[i].Name + ".Size");
                     if (sz != null) fields[i].FieldType.InvokeMember("Size", BindingFlags.SetProperty, null, fields[i].GetValue(form), new object[] { sz });
                 }
             }
