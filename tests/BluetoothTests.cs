@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using GarlaFen;
+using PetReader_SW;
 using Xunit;
 
 namespace Tests
@@ -30,6 +33,16 @@ namespace Tests
                 Assert.Empty(BluetoothClass.GetRememberedDevicesBluetooth(before));
                 Assert.False(BluetoothClass.Pairbluetooth("0011AABBCCDD", "0000"));
                 Assert.False(BluetoothClass.Connect("0011AABBCCDD"));
+                // The dialog's pairing with a wrong PIN ends at once as refused (1), not as a missing port (2).
+                using (frmBluetooth f = new frmBluetooth(""))
+                {
+                    IntPtr handle = f.Handle;
+                    foreach (string field in new[] { "_address=0011AABBCCDD", "btpin=0000", "CommCmd=pair_device" })
+                        typeof(frmBluetooth).GetField(field.Split('=')[0], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f, field.Split('=')[1]);
+                    DoWorkEventArgs pairing = new DoWorkEventArgs(null);
+                    typeof(frmBluetooth).GetMethod("BGW_Connection_DoWork", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { f, pairing });
+                    Assert.Equal(1, pairing.Result);
+                }
 
                 Assert.True(BluetoothClass.Pairbluetooth("0011AABBCCDD", "1234"));
                 Assert.True(BluetoothClass.Connect("0011AABBCCDD"));

@@ -79,6 +79,8 @@ namespace PetReader_SW
         }
         private void DiscoverBluetooth(bool extended)
         {
+            // While a pairing or connection runs, a discovery request is ignored.
+            if (BGW_Connection.IsBusy) return;
             m_buttPair.Enabled = false;
             m_buttDiscovery.Enabled = false;
             m_buttDisconnect.Enabled = false;
@@ -176,8 +178,7 @@ namespace PetReader_SW
         #region Connect
         private void BGW_Connection_DoWork(object sender, DoWorkEventArgs e)
         {
-            Application.UseWaitCursor = true;
-            this.UseWaitCursor = true;
+            this.Invoke(new MethodInvoker(delegate { Application.UseWaitCursor = true; this.UseWaitCursor = true; }));
             Application.DoEvents();
             e.Result = 0;
             switch (CommCmd)
@@ -196,11 +197,15 @@ namespace PetReader_SW
                                 devicenames = GarlaFen.BluetoothClass.GetRememberedDevicesBluetooth(new List<String>(ReaderBluetooth.AvailableConnections()));
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        // If the query fails, the list is left empty and the result stays 0.
+                        // If the query fails, the list is left empty, the result stays 0 and the
+                        // error is shown.
+                        this.Invoke(new MethodInvoker(delegate { MessageBox.Show(this, ex.Message, Resource_Labels.MessageBoxBlueTooth_title, MessageBoxButtons.OK, MessageBoxIcon.Error); }));
                         return;
                     }
+                    // A dialog closed with its Close button stops here.
+                    if (BGW_Connection.CancellationPending) return;
                     this.Invoke(new MethodInvoker(
                                  delegate
                                  {
@@ -285,6 +290,8 @@ namespace PetReader_SW
 
         private void BGW_Connection_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A dialog already closed and disposed shows nothing more.
+            if (IsDisposed) return;
             switch (CommCmd)
             {
                 case "pair_device":
