@@ -134,6 +134,7 @@ namespace PetReader_SW
 				{
 					ReaderProtocol.ActionTask task = (ReaderProtocol.ActionTask)b.Tag;
 
+					reader.TaskMessage -= reader_TaskMessage;
 					reader.TaskMessage += reader_TaskMessage;
 
 					// The task runs on a background thread. task_complete marshals its finish back
@@ -256,8 +257,8 @@ namespace PetReader_SW
 				MessageBox.Show(this, message, "Config Read Error");
 			}
 			// Cleared last, so later loads and Unload see the download as finished only after the
-			// results are shown.
-			reader_thread = null;
+			// results are shown; a newer download that is already running keeps its thread.
+			if (!reader_thread.IsAlive) reader_thread = null;
 		}
 
 		/// <summary>
