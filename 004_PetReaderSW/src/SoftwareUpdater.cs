@@ -8,6 +8,7 @@ using System.Xml;
 using System.Windows;
 using System.Linq;
 using System.Reflection;
+using System.Configuration;
 using Renci.SshNet;
 
 namespace PetReader_SW
@@ -82,7 +83,8 @@ namespace PetReader_SW
         string _sftpUserName = "sftpUser";
         int _sftpPort = 1287;
         string _sftpUpdatePath = @"sftpUser/Update/";
-        string _sftpPassword = @"<SFTP_PASSWORD>";
+        // The password and the server's host key fingerprint come from the program's configuration file.
+        string _sftpPassword = ConfigurationManager.AppSettings["SftpPassword"];
         string _versionFilename = "/versions.xml";
 
         #endregion
@@ -139,6 +141,7 @@ namespace PetReader_SW
             {
                 using (var sftp = new SftpClient(_connectionInfo))
                 {
+                    sftp.HostKeyReceived += CheckHostKey;
                     sftp.Connect();
                     using (var st = sftp.OpenWrite(_sftpUpdatePath + string.Format("{0}Logs/{1}.txt", product, Guid.NewGuid())))
                     {
@@ -176,6 +179,7 @@ namespace PetReader_SW
             {
                 using (var sftp = new SftpClient(_connectionInfo))
                 {
+                    sftp.HostKeyReceived += CheckHostKey;
                     sftp.Connect();
                     using (var st = sftp.OpenRead(versionFile))
                     {
@@ -205,6 +209,7 @@ namespace PetReader_SW
                 {
                     using (var sftp = new SftpClient(_connectionInfo))
                     {
+                        sftp.HostKeyReceived += CheckHostKey;
                         sftp.Connect();
                         using (var st = sftp.OpenRead(versionFile))
                         {
@@ -248,8 +253,10 @@ namespace PetReader_SW
                 {
                     using (var sftp = new SftpClient(_connectionInfo))
                     {
+                        sftp.HostKeyReceived += CheckHostKey;
                         sftp.Connect();
-                        update.Message = sftp.OpenText(_sftpUpdatePath + _softwareName + @"/" + newVersion.version + "/" + newVersion.releaseNotes).ReadToEnd();
+                        using (var notes = sftp.OpenText(_sftpUpdatePath + _softwareName + @"/" + newVersion.version + "/" + newVersion.releaseNotes))
+                            update.Message = notes.ReadToEnd();
                         sftp.Disconnect();
                     }
                 }
@@ -286,6 +293,7 @@ namespace PetReader_SW
             {
                 using (var sftp = new SftpClient(_connectionInfo))
                 {
+                    sftp.HostKeyReceived += CheckHostKey;
                     sftp.Connect();
                     using (var st = sftp.OpenRead(versionFile))
                     {
@@ -315,6 +323,7 @@ namespace PetReader_SW
                 {
                     using (var sftp = new SftpClient(_connectionInfo))
                     {
+                        sftp.HostKeyReceived += CheckHostKey;
                         sftp.Connect();
                         using (var st = sftp.OpenRead(versionFile))
                         {
@@ -339,7 +348,7 @@ namespace PetReader_SW
                     {
                         newVersion = GetNewVersion(newVersionList);
                     }
-                    if (_versionCompare.Compare(newVersion.version, _currentVer) <= 0)
+                    if (_versionCompare.Compare(newVersion.btVersion, _currentBtVer) <= 0)
                     {
                         newVersion = null;
                         return false;
@@ -365,8 +374,10 @@ namespace PetReader_SW
                 {
                     using (var sftp = new SftpClient(_connectionInfo))
                     {
+                        sftp.HostKeyReceived += CheckHostKey;
                         sftp.Connect();
-                        update.Message = sftp.OpenText(_sftpUpdatePath + _softwareName + @"/" + newVersion.version + "/" + newVersion.btReleaseNotes).ReadToEnd();
+                        using (var notes = sftp.OpenText(_sftpUpdatePath + _softwareName + @"/" + newVersion.version + "/" + newVersion.btReleaseNotes))
+                            update.Message = notes.ReadToEnd();
                         sftp.Disconnect();
                     }
                 }
@@ -390,8 +401,9 @@ namespace PetReader_SW
         {
             try
             {
-                var deviceProduct = _hardwareVer.Substring(0, 5);
-                var deviceHw = _hardwareVer.Substring(7, 2);
+                // With no hardware given, every version's file fits and the first listed is taken.
+                var deviceProduct = _hardwareVer.Length > 0 ? _hardwareVer.Substring(0, 5) : "";
+                var deviceHw = _hardwareVer.Length > 0 ? _hardwareVer.Substring(7, 2) : "";
 
                 foreach (var newVersion in newVersionList)
                 {
@@ -409,18 +421,29 @@ namespace PetReader_SW
             }
         }
 
+        /// <summary>
+        /// Trusts the server only when its host key has the fingerprint given in the configuration.
+        /// </summary>
+        private void CheckHostKey(object sender, Renci.SshNet.Common.HostKeyEventArgs e)
+        {
+            e.CanTrust = BitConverter.ToString(e.FingerPrint).Replace('-', ':').Equals(ConfigurationManager.AppSettings["SftpHostKey"], StringComparison.OrdinalIgnoreCase);
+        }
+
         public void StartDownloadOnSftp(string uri)
         {
             try
             {
                 _downloadUri = uri;
                 _downloadFilename = Path.GetTempFileName();
-                var sftp = new SftpClient(_connectionInfo);
-                sftp.Connect();
-                var st = new FileStream(_downloadFilename, FileMode.Open, FileAccess.ReadWrite);
-                sftp.DownloadFile(_downloadUri, st);
-                st.Close();
-                sftp.Disconnect();
+                using (var sftp = new SftpClient(_connectionInfo))
+                using (var st = new FileStream(_downloadFilename, FileMode.Open, FileAccess.ReadWrite))
+                {
+                    sftp.HostKeyReceived += CheckHostKey;
+                    sftp.Connect();
+                    sftp.DownloadFile(_downloadUri, st);
+                    st.Close();
+                    sftp.Disconnect();
+                }
 
                 // update completed - launch completed event
                 DownloadComplete(this, new DownloadCompleteEventArgs(true, RenameDownloadedFile(), string.Empty));
@@ -529,7 +552,7 @@ namespace PetReader_SW
             while (r.Read())
             {
 
-                r.ReadToFollowing("VERSION");
+                if (!r.IsStartElement("VERSION")) r.ReadToFollowing("VERSION");
                 if (r.NodeType == XmlNodeType.None) break;
 
 
@@ -544,38 +567,38 @@ namespace PetReader_SW
                             switch (r.Name)
                             {
                                 case "COMPANY":
-                                    newVersion.company = r.ReadElementContentAsString();
+                                    newVersion.company = r.ReadString();
                                     if (!company.StartsWith(newVersion.company) && newVersion.company.ToLower() != "all" && newVersion.company.ToUpper() != "PRIBEFEN")
                                     {
                                         id = true;
                                     }
                                     break;
                                 case "REGION":
-                                    string region = r.ReadElementContentAsString();
+                                    string region = r.ReadString();
                                     if (region == "Global")
                                         newVersion.localization = region;
 
                                     break;
                                 case "PN":
-                                    string hw = r.ReadElementContentAsString();
+                                    string hw = r.ReadString();
                                     if ((_hardwareVer.Contains(hw) && _hardwareVer.Length > 0) || hw.ToLower() == "all") newVersion.compatible_hw = true;
                                     break;
                                 case "SWMIN":
-                                    newVersion.min_sw_version = r.ReadElementContentAsString();
+                                    newVersion.min_sw_version = r.ReadString();
                                     if (SoftwareUpdater.IsNewerVersion(version, newVersion.min_sw_version, false))
                                         newVersion.compatible_sw = false;
                                     else
                                         newVersion.compatible_sw = true;
                                     break;
                                 case "NUMBER":
-                                    newVersion.version = r.ReadElementContentAsString();
+                                    newVersion.version = r.ReadString();
                                     break;
 
                                 case "DATE":
                                     break;
 
                                 case "BTFILE":
-                                    newVersion.btFilename = r.ReadElementContentAsString();
+                                    newVersion.btFilename = r.ReadString();
                                     if (!string.IsNullOrEmpty(newVersion.btFilename))
                                     {
                                         newVersion.btVersion = newVersion.btFilename.Substring(newVersion.btFilename.IndexOf('_') + 1, 6); //NY-61sw_PET50963_000503_en_US_merged.bin
@@ -584,7 +607,7 @@ namespace PetReader_SW
 
                                     break;
                                 case "FILE":
-                                    string filename = r.ReadElementContentAsString();
+                                    string filename = r.ReadString();
                                     if (newVersion.company.Equals("PRIBEFEN"))
                                     {
                                         if (filename.Contains("30017"))
@@ -603,10 +626,10 @@ namespace PetReader_SW
 
                                     break;
                                 case "DETAILS":
-                                    newVersion.releaseNotes = r.ReadElementContentAsString();
+                                    newVersion.releaseNotes = r.ReadString();
                                     break;
                                 case "BTDETAILS":
-                                    newVersion.btReleaseNotes = r.ReadElementContentAsString();
+                                    newVersion.btReleaseNotes = r.ReadString();
                                     break;
                             }
                             break;
@@ -620,6 +643,7 @@ namespace PetReader_SW
                     }
                     if (id) break;
                 }
+                newVersion = new NewVersion();
             }
             return NewVersionList;
         }
