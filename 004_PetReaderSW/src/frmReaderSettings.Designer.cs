@@ -15,6 +15,7 @@ namespace PetReader_SW
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanelBottomBar;
         private System.Windows.Forms.ProgressBar progressBar;
         private System.Windows.Forms.Button btnDefaults;
+        private System.Windows.Forms.FlowLayoutPanel flowTasks;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -44,6 +45,7 @@ namespace PetReader_SW
             this.tableLayoutPanelBottomBar = new System.Windows.Forms.TableLayoutPanel();
             this.progressBar = new System.Windows.Forms.ProgressBar();
             this.btnDefaults = new System.Windows.Forms.Button();
+            this.flowTasks = new System.Windows.Forms.FlowLayoutPanel();
             this.tableLayoutPanel1.SuspendLayout();
             this.tableLayoutPanelBottomBar.SuspendLayout();
             this.SuspendLayout();
@@ -103,16 +105,25 @@ namespace PetReader_SW
             this.btnDefaults.UseVisualStyleBackColor = true;
             this.btnDefaults.Click += new System.EventHandler(this.BtnDefaultsClick);
             // 
+            // flowTasks
+            // 
+            this.flowTasks.AutoSize = true;
+            this.flowTasks.AutoSizeMode = System.Windows.Forms.AutoSizeMode.GrowAndShrink;
+            this.flowTasks.Dock = System.Windows.Forms.DockStyle.Top;
+            this.flowTasks.Name = "flowTasks";
+            // 
             // frmReaderSettings
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.BackColor = System.Drawing.SystemColors.GradientInactiveCaption;
             this.Controls.Add(this.tableLayoutPanel1);
+            this.Controls.Add(this.flowTasks);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
             this.Name = "frmReaderSettings";
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.F_FormClosed);
             this.Load += new System.EventHandler(this.FrmReaderSettingsLoad);
             this.tableLayoutPanel1.ResumeLayout(false);
             this.tableLayoutPanel1.PerformLayout();

@@ -124,11 +124,13 @@ namespace PetReader_SW
             _reader = ReaderManager.Instance.ActiveDevice;
             if (_reader == null) return;
 
+            flowTasks.Controls.Clear();
             foreach (IReaderReprogram u in _reader.Updateables())
             {
                 // The Tag carries the updateable item, which BtnUpdateClick reads back.
                 var b = new Button { Text = u.Name + " Update", AutoSize = true, Margin = new Padding(10), Font = new Font(FontFamily.GenericSansSerif, 10f), Tag = u };
                 b.Click += BtnUpdateClick;
+                flowTasks.Controls.Add(b);
             }
 
             IEnumerable<ReaderProtocol.Task> z = _reader.ReaderTasks();
@@ -146,6 +148,7 @@ namespace PetReader_SW
                         Tag = t
                     };
                     b.Click += ActionClick;
+                    flowTasks.Controls.Add(b);
                 }
                 else if (t is ReaderProtocol.OptionTask)
                 {
@@ -161,6 +164,7 @@ namespace PetReader_SW
                         Tag = t
                     };
                     c.CheckedChanged += OptionCheckedChanged;
+                    flowTasks.Controls.Add(c);
                 }
             }
 
@@ -197,6 +201,7 @@ namespace PetReader_SW
                 if (b.Tag is ReaderProtocol.ActionTask)
                 {
                     var task = (ReaderProtocol.ActionTask)b.Tag;
+                    _reader.TaskMessage -= ReaderTaskMessage;
                     _reader.TaskMessage += ReaderTaskMessage;
                     // The task runs on a background thread so the window stays responsive, and
                     // IsBackground lets the process exit without waiting for it.
@@ -316,6 +321,8 @@ namespace PetReader_SW
         /// <param name="message">message of the failure</param>
         private void DownloadConfigComplete(bool success, string message)
         {
+            // A form closed while the download ran takes no results.
+            if (IsDisposed) return;
             if (InvokeRequired)
             {
                 BeginInvoke((Action)delegate { DownloadConfigComplete(success, message); });
@@ -519,7 +526,9 @@ namespace PetReader_SW
         /// <param name="e">eventargs</param>
         private void F_FormClosed(object sender, FormClosedEventArgs e)
         {
-            // When the window closes with no active device, the last connection is reopened.
+            // When the window closes with no active device, the last connection is reopened; the
+            // closed form no longer follows the active device.
+            ReaderManager.Instance.ActiveDeviceChange -= InstanceActiveDeviceChange;
             if (ReaderManager.Instance.ActiveDevice == null) ReaderManager.Instance.ReconnectLastConnection();
         }
 
