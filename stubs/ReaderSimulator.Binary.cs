@@ -21,6 +21,10 @@ namespace Stubs
         /// How many download blocks are still to go out with a damaged data byte under the right CRC.
         /// </summary>
         public int CorruptBlocks;
+        /// <summary>
+        /// How many bytes the file listing is cut short by, as a reply that stops early.
+        /// </summary>
+        public int CutListing;
 
         static readonly CultureInfo inv = CultureInfo.InvariantCulture;
         static readonly DateTime epoch = new DateTime(1970, 1, 1);
@@ -233,7 +237,7 @@ namespace Stubs
             }
             foreach (KeyValuePair<string, List<byte>> f in Files)
                 packets.AddRange(new byte[] { 0, (byte)'l', (byte)'f' }.Concat(le(ms(DateTime.Now) / 1000, 4)).Concat(le((ulong)f.Value.Count(b => b == '\n'), 4)).Concat(latin1.GetBytes(f.Key + "\0")));
-            return packets;
+            return packets.Take(packets.Count - CutListing);
         }
 
         static string csv_file(List<string> lines)

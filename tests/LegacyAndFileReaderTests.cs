@@ -93,6 +93,18 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void NxmFileListCutInsideTheLastFieldGivesTheWholeRecords()
+        {
+            using (SimulatedReader sim = new SimulatedReader("COM7", "NXM"))
+            {
+                ReaderProtocol reader = connect(typeof(DorlaviaNXM));
+                sim.Device.CutListing = "ght\0SESSION2\0".Length;
+                Assert.Equal(new[] { "SESSION1" }, reader.GetFileList().Select(f => f.Name));
+                reader.Disconnect();
+            }
+        }
+
         [Theory]
         [InlineData("HPR", typeof(HPR), "names.txt", "")]
         [InlineData("HPRLogger", typeof(HPRLogger), "names.txt", "")]

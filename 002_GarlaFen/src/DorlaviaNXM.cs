@@ -154,6 +154,9 @@ namespace GarlaFen
                     // read.
                     ptr++; //skip null for the string
                 }
+                // The reply ended inside the last field, before its null: the record is incomplete.
+                if (ptr > rx.Count)
+                    return -1;
             }
 
             while (ptr < rx.Count && rx[ptr] != 0)
