@@ -127,6 +127,9 @@ namespace Tests
                 Assert.Equal("fr", language.GetLanguage());
                 language.SetLanguage("pt");
                 Assert.Equal("pr", language.GetLanguage());
+                language.SetLanguage("en");
+                language.SetLanguage("pr");
+                Assert.Equal("pr", language.GetLanguage());
                 reader.Disconnect();
             }
         }

@@ -417,6 +417,7 @@ namespace GarlaFen
 					lang_var.Value = "3";
 					break;
 				case "pt":
+				case "pr":
 					lang_var.Value = "4";
 					break;
 			}

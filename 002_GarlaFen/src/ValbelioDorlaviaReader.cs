@@ -238,8 +238,8 @@ namespace GarlaFen
             }
             else return;
 
-            // SetLanguage matches "pt" while GetLanguage returns "pr". Any other code leaves the
-            // value as it is, yet it is still written to the reader.
+            // Portuguese is taken as "pt" and as "pr", the code GetLanguage returns. Any other code
+            // leaves the value as it is, yet it is still written to the reader.
             switch (language)
             {
                 case "en":
@@ -252,6 +252,7 @@ namespace GarlaFen
                     var.Value = "3";
                     break;
                 case "pt":
+                case "pr":
                     var.Value = "4";
                     break;
             }
