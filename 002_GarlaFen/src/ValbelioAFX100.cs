@@ -136,7 +136,7 @@ namespace GarlaFen
                     {
                         // Drops the first three characters, "OK(", and any trailing ')'. For
                         // example "OK(12)" gives "12".
-                        var.Value = response.Remove(0, 3).Trim(new char[] { ')' });
+                        var.Value = response.Trim().Remove(0, 3).Trim(new char[] { ')' });
                         return true;
                     }
                 }
