@@ -648,7 +648,7 @@ namespace GarlaFen
 			info.UseShellExecute = true;
 			// Restarts this same executable with administrator rights and the -flashsimple switch
 			// to flash over the port that was just freed.
-			info.Arguments = "-flashsimple "+port_name+" "+filename;
+			info.Arguments = "-flashsimple \""+port_name+"\" \""+filename+"\"";
 			Process.Start(info);
 			return true;
 		}
