@@ -40,7 +40,7 @@ namespace GarlaFen
             new VarInfo(){varId = 201, name = "Keypad", type = ConfigVariableType.Enumerate, min = 0, max = 1, options = keypad},
             new VarInfo(){varId = 202, name = "Language", type = ConfigVariableType.Enumerate, min = 0, max = 3, options = languages},
             new VarInfo(){varId = 203, name = "Wireless Sync", type = ConfigVariableType.Boolean, min = 0, max = 1},
-            new VarInfo(){varId = 204, name = "ID Code Format", type = ConfigVariableType.Enumerate, min = 0, max = 0, options = id_code_format},
+            new VarInfo(){varId = 204, name = "ID Code Format", type = ConfigVariableType.Enumerate, min = 0, max = 2, options = id_code_format},
             new VarInfo(){varId = 205, name = "Temperature Transmission", type = ConfigVariableType.Boolean, min = 0, max = 1},
             new VarInfo(){varId = 206, name = "Temperature Unit", type = ConfigVariableType.Enumerate, min = 0, max = 1, options = temperature_unit},
         });
