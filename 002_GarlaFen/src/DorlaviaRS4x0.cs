@@ -297,7 +297,7 @@ namespace GarlaFen
             if (rps.Length < 6)
                 return false;
             rps2 = rps2.Trim();
-            if (rps2.Length < 4)
+            if (rps2.Length < 6)
                 return false;
 
             // The date is yyMMdd and the time is HHmmss. "240315" with "103000" gives 15 Mar 2024

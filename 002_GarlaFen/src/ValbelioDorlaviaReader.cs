@@ -126,8 +126,7 @@ namespace GarlaFen
 
         /// <summary>
         /// Date reply is read as yyMMdd with the century fixed to 20, so "240315" gives 2024-03-15.
-        /// Time is read as HHmmss. The length checks are 6 and 4, so a four-character time reply
-        /// throws on the seconds substring, and digits that are not numbers also throw.
+        /// Time is read as HHmmss. A shorter reply gives false; digits that are not numbers throw.
         /// </summary>
         public virtual bool GetClock(ref DateTime dt)
         {
@@ -145,7 +144,7 @@ namespace GarlaFen
             dt_response = dt_response.Trim();
             if (dt_response.Length < 6) return false;
             tm_response = tm_response.Trim();
-            if (tm_response.Length < 4) return false;
+            if (tm_response.Length < 6) return false;
             dt = new DateTime(int.Parse("20" + dt_response.Substring(0, 2)), int.Parse(dt_response.Substring(2, 2)), int.Parse(dt_response.Substring(4, 2)),
                 int.Parse(tm_response.Substring(0, 2)), int.Parse(tm_response.Substring(2, 2)), int.Parse(tm_response.Substring(4, 2)));
             return true;
