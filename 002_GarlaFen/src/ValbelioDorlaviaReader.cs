@@ -305,7 +305,7 @@ namespace GarlaFen
                     Match match = regex.Match(response);
                     if (regex.IsMatch(response))
                     {
-                        return response;
+                        return match.Value;
                     }
                     else return string.Empty;
                 }
@@ -368,8 +368,8 @@ namespace GarlaFen
                 Match match = regex.Match(line);
                 if (regex.IsMatch(line))
                 {
-                    // Throws if the same address is listed twice.
-                    dict.Add(match.Groups[1].Value, match.Groups[2].Value.Trim(new char[] { '"' }));
+                    // An address listed twice keeps the name of its last line.
+                    dict[match.Groups[1].Value] = match.Groups[2].Value.Trim(new char[] { '"' });
                 }
             }
 

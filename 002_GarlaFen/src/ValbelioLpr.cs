@@ -202,8 +202,7 @@ namespace GarlaFen
         #region Bluetooth
 
         /// <summary>
-        /// Returns the whole trimmed reply, not just the matched address, once six colon-separated
-        /// hex pairs appear anywhere in it.
+        /// Returns the address, six colon-separated hex pairs found anywhere in the reply.
         /// </summary>
         public string BluetoothAddress
         {
@@ -222,7 +221,7 @@ namespace GarlaFen
                     Match match = regex.Match(response);
                     if (regex.IsMatch(response))
                     {
-                        return response;
+                        return match.Value;
                     }
                     else return string.Empty;
                 }
@@ -293,8 +292,8 @@ namespace GarlaFen
                 Match match = regex.Match(line);
                 if (regex.IsMatch(line))
                 {
-                    // Dictionary.Add throws if the same address is listed twice.
-                    dict.Add(match.Groups[1].Value, match.Groups[2].Value.Trim(new char[] { '"' }));
+                    // An address listed twice keeps the name of its last line.
+                    dict[match.Groups[1].Value] = match.Groups[2].Value.Trim(new char[] { '"' });
                 }
             }
 
