@@ -50,7 +50,7 @@ namespace GarlaFen
                 // value gives an empty string.
                 string s = cached_ri_value("BT FW");
                 if (string.IsNullOrEmpty(s)) return string.Empty;
-                return s.Substring(0, 6);
+                return s.Substring(0, Math.Min(6, s.Length));
             }
         }
 
