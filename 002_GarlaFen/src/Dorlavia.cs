@@ -75,10 +75,10 @@ namespace GarlaFen
 		}
 		public string MajorSoftwareVersion
 		{
-			// Takes the first two characters of the version, for example "06" from "06.123". This
-			// throws if the version is shorter than two characters, including the empty string
-			// returned when the command fails.
-			get { return this.SoftwareVersion.Substring(0,2); }
+			// Takes the first two characters of the version, for example "06" from "06.123". A
+			// shorter version, such as the empty string returned when the command fails, is given
+			// whole.
+			get { string version = this.SoftwareVersion; return version.Substring(0,Math.Min(2,version.Length)); }
 		}
 		public override string BluetoothVersion 
 		{ 
