@@ -94,10 +94,12 @@ namespace GarlaFen
         public void start_configurator()
         {
             Disconnect(false);
-            Process p = new Process();
-            p.StartInfo = new ProcessStartInfo("Configurator.exe");
-            p.Start();
-            p.WaitForExit();
+            using (Process p = new Process())
+            {
+                p.StartInfo = new ProcessStartInfo("Configurator.exe");
+                p.Start();
+                p.WaitForExit();
+            }
         }
     }
     #endregion
