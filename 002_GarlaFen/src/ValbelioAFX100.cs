@@ -312,16 +312,20 @@ namespace GarlaFen
             // Sends the reader into its bootloader and drops the connection before the dialog opens,
             // since the device leaves its normal mode during reprogramming.
             if (reader != null) { reader.EnterBootloader(); reader.Disconnect(false); }
-            Form1 bl_treadNomadic = new Form1(VID, PID, true);
-            bl_treadNomadic.filename = filename;
-            return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+            using (Form1 bl_treadNomadic = new Form1(VID, PID, true))
+            {
+                bl_treadNomadic.filename = filename;
+                return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+            }
         }
 
         public static bool ForceReprogram(string filename)
         {
-            Form1 bl_treadNomadic = new Form1(VID, PID, true);
-            bl_treadNomadic.filename = filename;
-            return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+            using (Form1 bl_treadNomadic = new Form1(VID, PID, true))
+            {
+                bl_treadNomadic.filename = filename;
+                return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+            }
         }
 
         public static bool ReadyToReprogram()

@@ -515,9 +515,11 @@ namespace GarlaFen
         public bool StartReprogram(string filename)
         {
             if (reader != null) { reader.EnterBootloader(); reader.Disconnect(false); }
-            HIDBootLoader.Form1 f = new HIDBootLoader.Form1((int)VID, (int)PID, true);
-            f.filename = filename;
-            return f.ShowDialog() == DialogResult.OK;
+            using (HIDBootLoader.Form1 f = new HIDBootLoader.Form1((int)VID, (int)PID, true))
+            {
+                f.filename = filename;
+                return f.ShowDialog() == DialogResult.OK;
+            }
         }
     }
 

@@ -155,9 +155,11 @@ namespace GarlaFen
         {
             // Shows the bootloader dialog modally for the given file without going through a
             // connected reader; it counts as success only on DialogResult.OK.
-            Form1 bl_treadNomadic = new Form1(m_vid, m_pid, true);
-            bl_treadNomadic.filename = filename;
-            return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+            using (Form1 bl_treadNomadic = new Form1(m_vid, m_pid, true))
+            {
+                bl_treadNomadic.filename = filename;
+                return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+            }
         }
 
         

@@ -503,16 +503,20 @@ namespace GarlaFen
         public bool StartReprogram(string filename)
         {
             if (reader != null) { reader.EnterBootloader(); reader.Disconnect(false); }
-            HIDBootLoader.Form1 f = new HIDBootLoader.Form1(VID, PID, true);
-            f.filename = filename;
-            return f.ShowDialog() == DialogResult.OK;
+            using (HIDBootLoader.Form1 f = new HIDBootLoader.Form1(VID, PID, true))
+            {
+                f.filename = filename;
+                return f.ShowDialog() == DialogResult.OK;
+            }
         }
 
         public static bool ForceReprogram(string filename)
         {
-            HIDBootLoader.Form1 f = new HIDBootLoader.Form1(VID, PID, true);
-            f.filename = filename;
-            return f.ShowDialog() == DialogResult.OK;
+            using (HIDBootLoader.Form1 f = new HIDBootLoader.Form1(VID, PID, true))
+            {
+                f.filename = filename;
+                return f.ShowDialog() == DialogResult.OK;
+            }
         }
 
         /// <summary>
