@@ -662,12 +662,11 @@ namespace GarlaFen
         public override bool ApplyFormat(ConfigIdCodeFormat id)
         {
             string rps;
-            // Factory defaults use a separate command. Its reply is not checked, and the result is
-            // always true.
+            // Factory defaults use a separate command, which succeeds only when the reply holds
+            // OK.
             if (id == PredefinedConfigs.FactoryDefaults())
             {
-                _connection.Command("load_defaults\r", 1000, out rps, 250);
-                return true;
+                return _connection.Command("load_defaults\r", 1000, out rps, 250) && rps.Contains("OK");
             }
 
             DorlaviaPredefinedConfigVars themeVars = null;

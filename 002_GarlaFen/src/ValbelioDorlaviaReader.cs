@@ -454,15 +454,14 @@ namespace GarlaFen
         }
 
         /// <summary>
-        /// Only factory defaults is applied, with the reply ignored; other formats return false.
+        /// Only factory defaults is applied, true when the reader answers OK; other formats return false.
         /// </summary>
         public override bool ApplyFormat(ConfigIdCodeFormat id)
         {
             if (id == PredefinedConfigs.FactoryDefaults())
             {
                 string response;
-                _connection.Command("load_defaults\r", 1000, out response, 250);
-                return true;
+                return _connection.Command("load_defaults\r", 1000, out response, 250) && response.Trim().StartsWith("OK");
             }
             else return false;
         }

@@ -421,15 +421,14 @@ namespace GarlaFen
 
         /// <summary>
         /// Only the factory-defaults format is sent to the reader; every other listed format
-        /// returns false. The "load_defaults" reply is ignored and the method still returns true.
+        /// returns false. It gives true only when the reader answers "load_defaults" with OK.
         /// </summary>
         public override bool ApplyFormat(ConfigIdCodeFormat id)
         {
             if (id == PredefinedConfigs.FactoryDefaults())
             {
                 string response;
-                _connection.Command("load_defaults\r", 1000, out response, 250);
-                return true;
+                return _connection.Command("load_defaults\r", 1000, out response, 250) && response.Trim().StartsWith("OK");
             }
             else return false;
         }
