@@ -28,8 +28,8 @@ namespace GarlaFen
             get
             {
                 string bt_fw = cached_ri_value("BT FW");
-                // Throws if the BT firmware string is shorter than six characters.
-                if (string.IsNullOrEmpty(bt_fw)) return bt_fw; else return bt_fw.Substring(0, 6);
+                // Keeps the first six characters; a shorter BT firmware string is kept whole.
+                if (string.IsNullOrEmpty(bt_fw)) return bt_fw; else return bt_fw.Substring(0, Math.Min(6, bt_fw.Length));
             }
         }
         public override string BluetoothHardware

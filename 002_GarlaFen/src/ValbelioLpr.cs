@@ -44,9 +44,9 @@ namespace GarlaFen
             get
             {
                 string bt_fw = cached_ri_value("BT FW");
-                // Keeps only the first six characters of the reported BT firmware string, so a
-                // value shorter than six throws ArgumentOutOfRangeException.
-                if (string.IsNullOrEmpty(bt_fw)) return bt_fw; else return bt_fw.Substring(0, 6);
+                // Keeps only the first six characters of the reported BT firmware string; a
+                // shorter value is kept whole.
+                if (string.IsNullOrEmpty(bt_fw)) return bt_fw; else return bt_fw.Substring(0, Math.Min(6, bt_fw.Length));
             }
         }
         public override string BluetoothHardware
