@@ -206,14 +206,17 @@ namespace GarlaFen
             // Listening stops first, waiting up to 2 s, so the listen thread is not reading while
             // the link closes.
             if (LiveRecording) StopLiveRecording();
-            if (_connection != null)
+            // Read once, so another thread's Disconnect that clears _connection meanwhile cannot
+            // leave this one with null.
+            ReaderConnection connection = _connection;
+            if (connection != null)
             {
-                if (_connection.Connected)
+                if (connection.Connected)
                 {
                     // Runs while the link is still connected, so a protocol can send final
                     // commands before Close.
                     closing_connection();
-                    _connection.Close();
+                    connection.Close();
                 }
                 _connection = null;
 
@@ -284,7 +287,9 @@ namespace GarlaFen
             int queued_bytes = 0;
 
             _connection.ReceivedBytes(-1);
-            while (_connection.Connected)
+            // Read once per pass: a Disconnect that did not wait for this thread (a tag handler
+            // slower than its 2 s) clears _connection, and the loop then ends instead of throwing.
+            while (_connection is ReaderConnection connection && connection.Connected)
             {
                 lock (thread_lock)
                 {
