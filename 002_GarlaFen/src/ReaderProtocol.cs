@@ -268,16 +268,25 @@ namespace GarlaFen
 
         public void StopLiveRecording()
         {
+            Thread listener;
             lock (thread_lock)
             {
                 // The listen loop checks this flag once per pass, at most about 50 ms apart while
                 // idle.
                 abort_thread = true;
+                listener = listen_thread;
             }
-            if (listen_thread != null)
-                listen_thread.Join(2000);
-            // Cleared even when the thread did not end within the 2 s wait.
-            listen_thread = null;
+            // The listen thread itself gets here through connection_error and returns right
+            // after, so it does not wait for itself.
+            if (listener != null && listener != Thread.CurrentThread)
+                listener.Join(2000);
+            lock (thread_lock)
+            {
+                // Kept while the thread still runs after the 2 s wait, so a start cannot put a
+                // second listener beside it; a later stop clears it once it has ended.
+                if (listener == Thread.CurrentThread || (listener != null && !listener.IsAlive))
+                    listen_thread = null;
+            }
             Console.WriteLine("StopLiveRecording");
         }
 
