@@ -392,7 +392,9 @@ namespace GarlaFen
 
         private void ping_thread_routine()
         {
-            while (true)
+            // A Connect starts a new ping thread in ping_thread; the one it replaces ends here on
+            // its next pass instead of pinging beside it.
+            while (ping_thread == Thread.CurrentThread)
             {
                 // The lock is held across up to three test_connection calls, so activity() callers
                 // wait while a ping runs.
