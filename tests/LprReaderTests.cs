@@ -30,6 +30,20 @@ namespace Tests
         }
 
         [Fact]
+        public void LinkSendsFromAnOffsetAndIsFreeAfterANestedLock()
+        {
+            using (new SimulatedReader())
+            {
+                ReaderCom link = new ReaderCom("COM7", 9600);
+                Assert.True(link.Open());
+                using (link.LockAccess())
+                    Assert.True(link.Send(System.Text.Encoding.ASCII.GetBytes("..i\r"), 2));
+                Assert.True(System.Threading.Tasks.Task.Run(() => link.LockAccess().Dispose()).Wait(2000));
+                link.Close();
+            }
+        }
+
+        [Fact]
         public void VariablesAreReadGroupedAndWrittenBack()
         {
             using (SimulatedReader sim = new SimulatedReader())

@@ -48,7 +48,7 @@ namespace GarlaFen
         {
             using (LockAccess())
             {
-                return do_send(tx, offset, (length < 0) ? tx.Length : length);
+                return do_send(tx, offset, (length < 0) ? tx.Length - offset : length);
             }
 
         }
@@ -173,10 +173,14 @@ namespace GarlaFen
         /// </summary>
         private Mutex port_lock = new Mutex();
         /// <summary>
-        /// Guid.Empty means unlocked. Each LockAccess issues a fresh Guid, and only that Guid can
-        /// release the mutex.
+        /// Guid.Empty means unlocked. The outermost LockAccess issues a fresh Guid, and only that
+        /// Guid can release the mutex; a nested LockAccess of the holding thread shares it.
         /// </summary>
         private Guid lock_id = Guid.Empty;
+        /// <summary>
+        /// How many LockAccess calls of the holding thread are not yet unlocked.
+        /// </summary>
+        private int lock_depth = 0;
         protected ReaderConnection()
         {
            
@@ -190,6 +194,9 @@ namespace GarlaFen
             Console.WriteLine("{0} is requesting the mutex", Thread.CurrentThread.Name);
             port_lock.WaitOne();
             Debug.WriteLine(Name + " LOCKED");
+            // The mutex lets its holder in again (Send or Command inside a held lock); that nested
+            // lock keeps the held key, so its unlock does not end the outer one.
+            if (lock_depth++ > 0) return new ConnectionLock(this, lock_id);
             Debug.Assert(lock_id == Guid.Empty, "lock access", "lock_id = {0}", lock_id);
             lock_id = Guid.NewGuid();
             // Activity is raised on the locking thread, which may not be the UI thread, so form
@@ -206,10 +213,13 @@ namespace GarlaFen
         {
             if (lock_id == key)
             {
+                // Only the outermost unlock clears the key, and before the mutex is free, so the
+                // next holder's key is not cleared after it was set.
+                bool last = --lock_depth == 0;
                 try
                 {
+                    if (last) lock_id = Guid.Empty;
                     port_lock.ReleaseMutex();
-                    lock_id = Guid.Empty;
                     Debug.WriteLine(Name + " UNLOCKED");
                 }
                 catch (Exception e)
@@ -217,7 +227,7 @@ namespace GarlaFen
                     MessageBox.Show(e.Message);
 
                 }
-                send_activity(false);
+                if (last) send_activity(false);
             }
             else
             {
