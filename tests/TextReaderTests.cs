@@ -265,6 +265,17 @@ namespace Tests
         }
 
         [Fact]
+        public void FdxaTrvAndDashedNumbersReadBackFromTheirText()
+        {
+            RFIDTag fdxa = new RFIDTag(0xA123456789, eTagType.FDXA), trv = new RFIDTag(0x28DF540076, eTagType.TRV);
+            Assert.Equal("A123456789", fdxa.ToString());
+            Assert.True(RFIDTag.FromString(fdxa.ToString()) == fdxa);
+            Assert.Equal("TR 28-DF54-0076", trv.ToString());
+            Assert.True(RFIDTag.FromString(trv.ToString()) == trv);
+            Assert.True(RFIDTag.FromString("982-000123456789") == RFIDTag.FromString("982000123456789"));
+        }
+
+        [Fact]
         public void PackedSettingsRoundTrip()
         {
             ReaderSettings set = new ReaderSettings();

@@ -225,7 +225,7 @@ namespace GarlaFen
                         return (string.Format("AVID*{0:D3}*{1:D3}*{2:D3}", AVID.Substring(0, 3), AVID.Substring(3, 3), AVID.Substring(6, 3)));
                     }
                 case eTagType.TRV:
-                    return string.Format("TR {0:X2}-{1:X4}-{2:X4}", (byte)(rfid >> 48), (ushort)((rfid >> 16) & 0xFFFF), (ushort)(rfid & 0xFFFF)).ToUpper();
+                    return string.Format("TR {0:X2}-{1:X4}-{2:X4}", (byte)(rfid >> 32), (ushort)((rfid >> 16) & 0xFFFF), (ushort)(rfid & 0xFFFF)).ToUpper();
             }
             return string.Empty;
         }
@@ -267,9 +267,9 @@ namespace GarlaFen
 
             // Resolve Reader Timestamps
             txt = txt.TrimStart(new char[] { (char)2, 'I' });
-            // Spaces are removed before any length check, so "276 123000456789" is seen as 15
-            // characters.
-            txt = txt.Replace(" ", "");
+            // Spaces and dashes are removed before any length check, so "276 123000456789" and
+            // "276-123000456789" are seen as 15 characters.
+            txt = txt.Replace(" ", "").Replace("-", "");
             // Lengths 21 and 22 leave a 9- or 10-character tag in front of a 12-digit yyMMddHHmmss
             // suffix. Longer strings are also tried.
             if (txt.Length == 21 || txt.Length == 22 || txt.Length >= 26)
@@ -322,7 +322,11 @@ namespace GarlaFen
             }
 
             // FDXA and HDX formats used to have a potential 3-8 char prefix
+            string fdxa = (txt.Length >= 10) ? txt.Substring(txt.Length - 10) : "";
             txt = txt.TrimStart(new char[] { (char)2, 'I', 'L', 'A', 'X', '#', 'H', 'F' });
+            // The trim also takes an FDXA's leading hex digits A and F, so its last ten
+            // characters are kept when they are all hex.
+            if (txt.Length < 10 && fdxa.Length == 10 && fdxa.All(Uri.IsHexDigit)) txt = fdxa;
 
             // Nine digits always fit a uint; any parse failure yields Empty.
             if (txt.Length == 9) // AVID
