@@ -276,6 +276,13 @@ namespace Tests
         }
 
         [Fact]
+        public void IdCodeFormatComparesWithNull()
+        {
+            ConfigIdCodeFormat hex = PredefinedConfigs._hex();
+            Assert.True(hex != null && !(hex == null) && hex == PredefinedConfigs._hex());
+        }
+
+        [Fact]
         public void PackedSettingsRoundTrip()
         {
             ReaderSettings set = new ReaderSettings();

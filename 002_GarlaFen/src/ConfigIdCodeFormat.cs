@@ -19,16 +19,17 @@ namespace GarlaFen
 
 		/// <summary>
 		/// Equality compares only id, so two formats with different names or examples but the same
-		/// option are equal. Both operands are dereferenced, so comparing against null throws.
+		/// option are equal. A null operand equals only null.
 		/// </summary>
 		public static bool operator ==(ConfigIdCodeFormat l, ConfigIdCodeFormat r)
 		{
+			if (ReferenceEquals(l, null) || ReferenceEquals(r, null)) return ReferenceEquals(l, r);
 			return l.id == r.id;
 		}
 
 		public static bool operator !=(ConfigIdCodeFormat l, ConfigIdCodeFormat r)
 		{
-			return l.id != r.id;
+			return !(l == r);
 		}
 	}
 }
