@@ -283,6 +283,19 @@ namespace Tests
         }
 
         [Fact]
+        public void PackedSettingsNotifyAgainAfterABatchOfEdits()
+        {
+            ReaderSettings set = new ReaderSettings();
+            List<string> changed = new List<string>();
+            set.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            set.BeginUpdate();
+            set.LeadingZero = true;
+            set.EndUpdate();
+            set.TimeStamp = true;
+            Assert.Equal(new[] { "TimeStamp" }, changed);
+        }
+
+        [Fact]
         public void PackedSettingsRoundTrip()
         {
             ReaderSettings set = new ReaderSettings();

@@ -107,7 +107,7 @@ namespace GarlaFen
             m_bCanRaiseEvent = false;
         }
 
-        private void EndUpdate() {
+        public void EndUpdate() {
             m_bCanRaiseEvent = true;
         }
         
