@@ -11,9 +11,9 @@ namespace Tests
 		[Fact]
 		public void LprVersionsOrderByNumberIgnoringCommaSuffix()
 		{
-			var versions = new List<string> { "1.10.0", "2.0.1,beta", "1.9.3", "1.2.0" };
+			var versions = new List<string> { "1.10.0", "2.0.1,beta", "1.9.3", "1.9", "1.2.0" };
 			versions.Sort(new ValbelioLprSWUpdate(null).VersionComparer());
-			Assert.Equal(new[] { "1.2.0", "1.9.3", "1.10.0", "2.0.1,beta" }, versions);
+			Assert.Equal(new[] { "1.2.0", "1.9", "1.9.3", "1.10.0", "2.0.1,beta" }, versions);
 			Assert.Equal(0, new ValbelioLprSWUpdate(null).VersionComparer().Compare("2.0.1,beta", "2.0.1"));
 		}
 

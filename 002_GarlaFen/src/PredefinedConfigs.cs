@@ -143,12 +143,11 @@ namespace GarlaFen
 
 			string[] a = x.Split('.');
 			string[] b = y.Split('.');
-			// Strings with a different number of parts always return 1, so this is not a
-			// consistent ordering: Compare(x, y) and Compare(y, x) both report x as greater.
-			if (a.Length != b.Length) return 1;
+			// Parts are compared as far as both strings have them; when those are equal, the
+			// string with more parts is the greater, so "1.2" sorts before "1.2.1".
 			// Starts at skip, so the first skip parts are ignored; with skip 1, "5.2.0" and
 			// "7.2.0" compare equal.
-			for (int i = skip; i < a.Length; i++)
+			for (int i = skip; i < Math.Min(a.Length, b.Length); i++)
 			{
 				// Each part must be a plain integer; "1.2a" throws FormatException from int.Parse.
 				int compare = int.Parse(a[i]);
@@ -157,7 +156,7 @@ namespace GarlaFen
 				// gives -3, not just -1/0/1.
 				if (compare != to) return compare - to;
 			}
-			return 0;
+			return a.Length - b.Length;
 		}
 	}
 }
