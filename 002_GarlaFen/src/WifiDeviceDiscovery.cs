@@ -77,6 +77,8 @@ namespace GarlaFen
             if (on)
             {
                 searchThread = new Thread(() => SearchDevices());
+                // A background thread, so the endless search does not keep the program alive.
+                searchThread.IsBackground = true;
                 searchThread.Start();
             }
 
