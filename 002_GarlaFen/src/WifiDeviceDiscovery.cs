@@ -45,8 +45,19 @@ namespace GarlaFen
             IPEndPoint ep = new IPEndPoint(IPAddress.Broadcast, 7755);
 
             Byte[] dgram = Encoding.ASCII.GetBytes("Wazzaup rm4 bitces!!!!!");
-            Int32 countSent = (Int32)client.Send(dgram, dgram.Length, ep);
-            client.Close();
+            try
+            {
+                Int32 countSent = (Int32)client.Send(dgram, dgram.Length, ep);
+            }
+            catch (SocketException)
+            {
+                // An interface that is down or cannot reach its network is passed over; the
+                // search goes on.
+            }
+            finally
+            {
+                client.Close();
+            }
         }
 
         /// <summary>
