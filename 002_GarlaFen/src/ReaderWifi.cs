@@ -136,9 +136,8 @@ namespace GarlaFen
               return "";
             byte[] b = new byte[length];
             stream.Read(b, 0, length);
-            // Text is decoded with the system default code page, not the UTF-8 that get_encoding
-            // reports.
-            return Encoding.Default.GetString(b);
+            // Text is decoded with the UTF-8 that get_encoding reports, as Command decodes.
+            return get_encoding().GetString(b);
           }
         }
         catch (Exception ex)
