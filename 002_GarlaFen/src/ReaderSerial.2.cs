@@ -285,18 +285,17 @@ namespace GarlaFen
     /// </summary>
     public static void GetAllPortList(List<string> listPort, string[] defs = null)
     {
+        RegistryKey rk = null;
         try
         {
       
-            RegistryKey rk = Registry.LocalMachine;
-            rk = rk.OpenSubKey("HARDWARE");
-            rk = rk.OpenSubKey("DEVICEMAP");
-            rk = rk.OpenSubKey("SERIALCOMM");
+            rk = Registry.LocalMachine.OpenSubKey(@"HARDWARE\DEVICEMAP\SERIALCOMM");
             var names = rk.GetValueNames();
             foreach (var name in names)
             {
                 string test = "";
                 var subKey = rk.OpenSubKey((string)rk.GetValue(name));
+                if (subKey != null) subKey.Close();
                 rk.Flush();
                 string port = (string)rk.GetValue(name);
                 // Only value names with at least two backslashes are used; the text after the
@@ -342,6 +341,7 @@ namespace GarlaFen
             listPort.Sort();
         }
         catch { }
+        finally { if (rk != null) rk.Close(); }
     }
   }
 }
