@@ -575,11 +575,13 @@ namespace GarlaFen
             UInt32 tag_count = 0;
             for (int x = i + 7; x >= i + 4; x--) tag_count = (tag_count << 8) | rx[x];
 
+            // The name starts at index 11; the bytes consumed are the 11 in front of it, the name
+            // and its terminator.
             String name = String.Empty;
             for (int x = 0; x < length; x++)
-                name += ((char)rx[x + 8]).ToString();
+                name += ((char)rx[x + 11]).ToString();
 
-            return length + 9;
+            return length + 12;
         }
 
         public override TagRead[] GetFile(ReaderFile file)
