@@ -81,12 +81,13 @@ namespace GarlaFen
 
             try
             {
-                System.Diagnostics.Process proc = System.Diagnostics.Process.Start(flash_programmer, args);
-                proc.WaitForExit();
+                using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(flash_programmer, args))
+                    proc.WaitForExit();
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to program RF board. Error:" + e);
+                System.IO.File.Delete(log);
                 return false;
             }
 
@@ -186,8 +187,8 @@ namespace GarlaFen
             //Now that we have the right comport start flashing...
             try
             {
-                System.Diagnostics.Process proc = System.Diagnostics.Process.Start(AppPath + @"sam-ba\program_firmware.bat", comPort);
-                proc.WaitForExit();
+                using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(AppPath + @"sam-ba\program_firmware.bat", comPort))
+                    proc.WaitForExit();
             }
             catch (Exception e)
             {
