@@ -649,7 +649,7 @@ namespace GarlaFen
 			// Restarts this same executable with administrator rights and the -flashsimple switch
 			// to flash over the port that was just freed.
 			info.Arguments = "-flashsimple \""+port_name+"\" \""+filename+"\"";
-			Process.Start(info);
+			Process.Start(info)?.Dispose();
 			return true;
 		}
 
@@ -709,7 +709,7 @@ namespace GarlaFen
 			// close down protocol and port
 			reader.Disconnect(false); 
 			Thread.Sleep(1000);
-			Process.Start("RFMProgrammer.exe","-f \""+filename+"\" -c \""+port_name+"\"");
+			Process.Start("RFMProgrammer.exe","-f \""+filename+"\" -c \""+port_name+"\"")?.Dispose();
 			return true;
 		}
 

@@ -1278,11 +1278,13 @@ namespace GarlaFen
 
         public static bool ForceReprogram(string filename)
         {
-            var form = new HIDBootLoader.Form1(m_vid, m_pid, true);
-            form.filename = filename;
+            using (var form = new HIDBootLoader.Form1(m_vid, m_pid, true))
+            {
+                form.filename = filename;
 
-            // The update counts as successful only when the bootloader dialog closes with OK.
-            return form.ShowDialog() == System.Windows.Forms.DialogResult.OK;
+                // The update counts as successful only when the bootloader dialog closes with OK.
+                return form.ShowDialog() == System.Windows.Forms.DialogResult.OK;
+            }
         }
 
         public static bool ReadyToReprogram()
