@@ -290,8 +290,9 @@ namespace PetReader_SW
 
         private void BGW_Connection_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A dialog already closed and disposed shows nothing more.
-            if (IsDisposed) return;
+            // A dialog already closed and disposed shows nothing more; only the program's wait
+            // cursor is reset.
+            if (IsDisposed) { Application.UseWaitCursor = false; return; }
             switch (CommCmd)
             {
                 case "pair_device":
