@@ -28,4 +28,4 @@ echo "Run folder (Trace.txt, simulator logs): $run"
 cd "$run"
 [ "$1" = example ] && { env LD_PRELOAD="$run/ptyshim.so" mono "$root/examples/ReaderExample/bin/Debug/net48/ReaderExample.exe" COM7; exit; }
 reader COM8 LPR
-$x env LD_PRELOAD="$run/ptyshim.so" mono "$root/003_PetReaderSW/src/bin/Debug/net48/PetReader_SW.exe"
+$x env LD_PRELOAD="$run/ptyshim.so" mono "$root/PetReader_SW/bin/Debug/net48/PetReader_SW.exe"
