@@ -45,14 +45,14 @@ namespace GarlaFen
             new VarInfo(){varId = 206, name = "Temperature Unit", type = ConfigVariableType.Enumerate, min = 0, max = 1, options = temperature_unit},
         });
 
-        public AFX100ConfigVariable(int var, string value)
+        public AFX100ConfigVariable(int varId, string value)
         {
             // An id not in the list gives index -1, and the indexer then throws
             // ArgumentOutOfRangeException.
-            int index = AFX100_VAR_LIST.FindIndex(n => n.varId == var);
+            int index = AFX100_VAR_LIST.FindIndex(n => n.varId == varId);
             VarInfo vi = AFX100_VAR_LIST[index];
 
-            _id = var;
+            _id = varId;
             _location = string.Empty;	// 空文字にしておく
             _group = string.Empty;		// 空文字にしておく
             _type = vi.type;
@@ -111,7 +111,7 @@ namespace GarlaFen
             {
                 // A duplicate index keeps the first label and ignores later ones; non-enumerate
                 // variables take no options.
-                if (_options.ContainsKey(Index) == false)
+                if (!_options.ContainsKey(Index))
                     _options.Add(Index, Option);
             }
         }

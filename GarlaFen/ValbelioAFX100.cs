@@ -172,7 +172,7 @@ namespace GarlaFen
                 if (_connection.Command(cmd, 2000, out response, 250))
                 {
                     response = response.Trim();
-                    if (response.Trim().StartsWith("OK"))
+                    if (response.StartsWith("OK"))
                     {
                         // The value is parsed the same way as in GetVariable(ConfigVariable), e.g.
                         // "OK(12)" gives "12".
@@ -241,8 +241,7 @@ namespace GarlaFen
 
         public ConfigIdCodeFormat[] GetAvailableFormats()
         {
-            ConfigIdCodeFormat[] f = new ConfigIdCodeFormat[] { PredefinedConfigs._iso_time() };
-            return f;
+            return new ConfigIdCodeFormat[] { PredefinedConfigs._iso_time() };
         }
 
         public bool ApplyFormat(ConfigIdCodeFormat id)
@@ -273,7 +272,6 @@ namespace GarlaFen
             // Sent without waiting for a reply; the device is expected to re-enumerate with the
             // bootloader VID/PID.
             _connection.Send(">Boot\r");
-            return;
         }
     }
 
@@ -312,19 +310,19 @@ namespace GarlaFen
             // Sends the reader into its bootloader and drops the connection before the dialog opens,
             // since the device leaves its normal mode during reprogramming.
             if (reader != null) { reader.EnterBootloader(); reader.Disconnect(false); }
-            using (Form1 bl_treadNomadic = new Form1(VID, PID, true))
+            using (Form1 form = new Form1(VID, PID, true))
             {
-                bl_treadNomadic.filename = filename;
-                return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+                form.filename = filename;
+                return (form.ShowDialog() == DialogResult.OK);
             }
         }
 
         public static bool ForceReprogram(string filename)
         {
-            using (Form1 bl_treadNomadic = new Form1(VID, PID, true))
+            using (Form1 form = new Form1(VID, PID, true))
             {
-                bl_treadNomadic.filename = filename;
-                return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+                form.filename = filename;
+                return (form.ShowDialog() == DialogResult.OK);
             }
         }
 

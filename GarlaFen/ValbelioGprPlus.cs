@@ -24,12 +24,12 @@ namespace GarlaFen
                 // empty.
                 if (vars == null || vars.Count < 1)
                 {
-                    if (!GetVariable(306, out mem_level)) return String.Empty;
+                    if (!GetVariable((int)ValbelioDorlaviaReader.Variables.Memory_Level, out mem_level)) return String.Empty;
                 }
                 else
                 {
-                    if (vars.Find(n => (int)n.ID == 306) != null)
-                        mem_level = vars.Find(n => (int)n.ID == 306).Value;
+                    if (vars.Find(n => (int)n.ID == (int)ValbelioDorlaviaReader.Variables.Memory_Level) != null)
+                        mem_level = vars.Find(n => (int)n.ID == (int)ValbelioDorlaviaReader.Variables.Memory_Level).Value;
                     else
                         return String.Empty;
                 }
@@ -155,10 +155,10 @@ namespace GarlaFen
         {
             // Shows the bootloader dialog modally for the given file without going through a
             // connected reader; it counts as success only on DialogResult.OK.
-            using (Form1 bl_treadNomadic = new Form1(m_vid, m_pid, true))
+            using (Form1 form = new Form1(m_vid, m_pid, true))
             {
-                bl_treadNomadic.filename = filename;
-                return (bl_treadNomadic.ShowDialog() == DialogResult.OK);
+                form.filename = filename;
+                return (form.ShowDialog() == DialogResult.OK);
             }
         }
 

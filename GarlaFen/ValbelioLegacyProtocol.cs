@@ -108,7 +108,7 @@ namespace GarlaFen
                                 case '\r':
                                     if (data != "")
                                     {
-                                        if (GetFileFormLine(data))
+                                        if (GetFileFromLine(data))
                                         {
                                             line++;
                                             // Progress counts only the lines accepted as tags or
@@ -160,13 +160,11 @@ namespace GarlaFen
             return true;
         }
 
-        private bool GetFileFormLine(string line)
+        private bool GetFileFromLine(string line)
         {
             DateTime? dateTime = null;
             string[] extras;
-            extras = null;
             extras = new string[4];
-            extras.Initialize();
 
             var tokens = new List<string>(line.Split(','));
             line = tokens[0];
@@ -193,7 +191,7 @@ namespace GarlaFen
             }
             else
             {
-                dateTime = (DateTime?)tag.Timestamp;
+                dateTime = tag.Timestamp;
                 if (tokens.Count > 1)
                 {
                     // Fields after the tag fill extras in order. Only four slots exist, so more
@@ -212,13 +210,12 @@ namespace GarlaFen
             return true;
         }
         
-        private int GetTagLineLength()
+        private int GetTagLineCount()
         {
             string data;
             if (!_connection.Command("l", 500, out data,250)) { connection_error(); return 0; }
 
             int intNumOfLines = 0;
-            string strLines = "";
             data = data.Trim();
             // seek the l-xxxx tag if it is present (fw 2.14)
             int pos = data.IndexOf("L-");
@@ -226,8 +223,7 @@ namespace GarlaFen
             {
                 // Takes exactly four digits after "L-", e.g. "L-0123" gives 123. A shorter or
                 // non-numeric reply throws.
-                strLines = data.Substring(pos + 2, 4);
-                intNumOfLines = Convert.ToUInt16(strLines);
+                intNumOfLines = Convert.ToUInt16(data.Substring(pos + 2, 4));
             }
             return intNumOfLines;
         }
@@ -239,15 +235,15 @@ namespace GarlaFen
 
         public override ReaderFile[] GetFileList()
         {
-            int tag_line_length = GetTagLineLength();
+            int tag_line_count = GetTagLineCount();
             // When the line count is zero or cannot be read, the reader's memory is not downloaded
             // at all.
-            if (tag_line_length <= 0) return new ReaderFile[0];
+            if (tag_line_count <= 0) return new ReaderFile[0];
                         
             files = new List<ReaderFile>();
             session = new List<TagRead>();
             session_data = new List<List<TagRead>>();
-            ReadSessionAndData(tag_line_length);            
+            ReadSessionAndData(tag_line_count);            
             // Reads after the last session breaker form a final session that has no trailing
             // marker.
             if (session.Count > 0)
@@ -289,15 +285,13 @@ namespace GarlaFen
                 int remainCapacity=0;
                 try
                 {
-                    string fileEntries_string = GetParam("l");
-                    fileEntries = int.Parse(fileEntries_string);
+                    fileEntries = int.Parse(GetParam("l"));
                     // Capacity is calculated once, as used plus free, and then cached for the life
                     // of this object. If the first read fails, 0+0 is stored and it is
                     // recalculated on the next call.
                     if (memory_capacity == 0)
                     {
-                        string remainCapacity_string = GetParam("f");
-                        remainCapacity = int.Parse(remainCapacity_string);
+                        remainCapacity = int.Parse(GetParam("f"));
                     }
                 }
                 catch

@@ -56,12 +56,12 @@ namespace GarlaFen
                 if (!_connection.Command("n", 500, out response, 250)) return null;
 
                 response = response.Trim();
-                int middle = response.IndexOf("N-");
-                if (middle >= 0)
+                int pos = response.IndexOf("N-");
+                if (pos >= 0)
                 {
                     // Takes the two characters after "N-" as the model suffix; fewer than two
                     // remaining throws.
-                    return "Valbelio RS320/RS340 (" + response.Substring(middle + 2, 2) + ")";
+                    return "Valbelio RS320/RS340 (" + response.Substring(pos + 2, 2) + ")";
                 }
                 else return null;
             }

@@ -155,12 +155,12 @@ namespace GarlaFen
                         //Just loop until we find it....
                         foreach (var port in ports)
                         {
-                            string tmp = port["DeviceID"].ToString();
+                            string deviceId = port["DeviceID"].ToString();
                             string caption = port["Caption"].ToString();
 
                             if (caption.Contains("AT91 USB to Serial Converter"))
                             {
-                                comPort = tmp;
+                                comPort = deviceId;
                                 // Setting the counter to its limit ends the outer polling loop as
                                 // well as the inner one.
                                 i = timesToRefresh;
@@ -265,7 +265,6 @@ namespace GarlaFen
                 connection_error();
                 return false;
             }
-            result = "";
             if (!_connection.Command("set_time " + time_str + "\r", 1000, out result, 250) || !result.Contains("OK"))
             {
                 connection_error();
@@ -767,9 +766,9 @@ namespace GarlaFen
 
             byte[] data = new byte[data_length];
             Array.Copy(rx.ToArray(), 11, data, 0, data_length);
-            CRC16 recv_crc16 = new CRC16();
-            recv_crc16.Update(data);
-            if (recv_crc16.Value == crc16)
+            CRC16 calc_crc16 = new CRC16();
+            calc_crc16.Update(data);
+            if (calc_crc16.Value == crc16)
             {
                 getfile.Write(data, 0, data_length);
                 file_offset += data_length;
@@ -833,17 +832,17 @@ namespace GarlaFen
                 if (data[0] != 0xaa || data[1] != 0xab) throw new Exception("Invalid tag data");
 
                 // tag country
-                int country = (UInt16)((((UInt16)data[4]) << 2) | (((UInt16)data[5]) >> 6));
+                int country = (UInt16)((data[4] << 2) | (data[5] >> 6));
 
                 // tag id
                 UInt64 id = (UInt16)(data[5] & 0x3f);
-                for (int i = 6; i < 10; i++) id = (id << 8) | (UInt16)data[i];
+                for (int i = 6; i < 10; i++) id = (id << 8) | data[i];
 
                 // tag read time
                 UInt64 read_time = 0;
                 // Read time is a little-endian millisecond count at bytes 18..25, truncated to
                 // seconds.
-                for (int i = 25; i >= 18; i--) read_time = (read_time << 8) | (UInt16)data[i];
+                for (int i = 25; i >= 18; i--) read_time = (read_time << 8) | data[i];
 
                 // store tag
                 tags.Add(new TagRead(
@@ -878,7 +877,7 @@ namespace GarlaFen
 
                 RFIDTag rtag = RFIDTag.FromString(splits[0], true);
                 
-                DateTime tmpTime = DateTime.Parse(splits[1]);
+                DateTime read_time = DateTime.Parse(splits[1]);
 
                 //New version, with optional user fields
                 string[] oFields = null;
@@ -888,7 +887,7 @@ namespace GarlaFen
                     Array.Copy(splits, 2, oFields, 0, oFields.Length);
                 }
 
-                tags.Add(new TagRead(rtag, tmpTime, oFields));
+                tags.Add(new TagRead(rtag, read_time, oFields));
             }
 
             return tags;
@@ -1138,29 +1137,29 @@ namespace GarlaFen
         {
             get
             {
-                string tmp;
+                string mem_level;
                 if (vars == null || vars.Count < 1)
                 {
-                    if (!GetVariable(306, out tmp))
+                    if (!GetVariable((int)ValbelioDorlaviaReader.Variables.Memory_Level, out mem_level))
                         return String.Empty;
                 }
                 else
                 {
-                    if(vars.Find(n => (int)n.ID == 306) != null)
+                    if(vars.Find(n => (int)n.ID == (int)ValbelioDorlaviaReader.Variables.Memory_Level) != null)
                     {
-                        tmp = vars.Find(n => (int)n.ID == 306).Value;
+                        mem_level = vars.Find(n => (int)n.ID == (int)ValbelioDorlaviaReader.Variables.Memory_Level).Value;
                     }
                     else
                         return String.Empty;
                 }
 
-                if (!tmp.Contains("1"))
+                if (!mem_level.Contains("1"))
                 {
-                    string _temp;
-                    if (!_connection.Command("memory\r", 500, out _temp)) { connection_error(); return String.Empty; }
-                    if (_temp.Contains("OK"))
+                    string data;
+                    if (!_connection.Command("memory\r", 500, out data)) { connection_error(); return String.Empty; }
+                    if (data.Contains("OK"))
                     {
-                        return _temp.Substring(_temp.IndexOf('(') + 1, _temp.IndexOf(')') - _temp.IndexOf('(') - 1);
+                        return data.Substring(data.IndexOf('(') + 1, data.IndexOf(')') - data.IndexOf('(') - 1);
                     }
                 }
                 return String.Empty;
