@@ -33,7 +33,7 @@ namespace GarlaFen
 			get {
 				string response;
                 string reader_id = "";
-				string val = "";
+				string model_name = "";
 				// authenticate for admin
 				_connection.Command("auth 4500\r",500,out response,50);
 				if (!_connection.Command("vr 1\r",500,out response,50))
@@ -52,11 +52,11 @@ namespace GarlaFen
 				// "Not Set" or an unexpected reply leaves just "Dorlavia " with a trailing space, so
 				// the result is never empty once both commands succeed.
 				if (response != "OK(\"Not Set\")" && response.StartsWith("OK(") && response.EndsWith(")"))
-					val = "Dorlavia " + response.Substring(3,response.Length-4).Trim(new[]{'\"'});
+					model_name = "Dorlavia " + response.Substring(3,response.Length-4).Trim(new[]{'\"'});
                 else
-                    val = "Dorlavia ";
+                    model_name = "Dorlavia ";
 
-                return val + reader_id;
+                return model_name + reader_id;
 			}
 		}
 		public override string SoftwareVersion 
@@ -178,8 +178,8 @@ namespace GarlaFen
 			
 			// break up data into lines, convert each to an object
 			List<ReaderFile> list = new List<ReaderFile>();
-			string space_clean_header_name;
-			int datecode;
+			string session_name;
+			int tag_count;
 			string[] fields;
 			foreach (string row in response.Split(new [] {'\r'}))
 			{
@@ -191,9 +191,9 @@ namespace GarlaFen
 				{
 					continue;
                 }
-                datecode=int.Parse(columns[2]);
+                tag_count=int.Parse(columns[2]);
                 // Strips the first and last character, the surrounding quotes of the session name.
-                space_clean_header_name=columns[3].Substring(1,columns[3].Length-2);
+                session_name=columns[3].Substring(1,columns[3].Length-2);
                 fields=new string[4];
                 for (int count=0;count<4;count++)
                 {
@@ -204,9 +204,9 @@ namespace GarlaFen
                     if (fields[count].Length > 3)
                         fields[count] = fields[count].Remove(3);
                 }
-                list.Add(new ReaderFile(space_clean_header_name,
+                list.Add(new ReaderFile(session_name,
 				                        columns[0].Trim(),null,//file number
-				                        datecode,//timestamp
+				                        tag_count,//tag count
 				                        fields));
             }
 
@@ -308,15 +308,15 @@ namespace GarlaFen
                 return false;
             if (!Result.Trim().StartsWith("OK"))
                 return false;
-            string cmd_link = "vw 25 ";
+            string alert_cmd = "vw 25 ";
             switch(alert)
             {
-                case CompareAction.None: default: cmd_link+="4"; break;// OFF
-                case CompareAction.Found: cmd_link+="2"; break;// Found
+                case CompareAction.None: default: alert_cmd+="4"; break;// OFF
+                case CompareAction.Found: alert_cmd+="2"; break;// Found
                 case CompareAction.NotFound:
-                cmd_link+="3";break;
+                alert_cmd+="3";break;
             }
-            if (!_connection.Command(cmd_link + "\r", 500, out Result, 250))
+            if (!_connection.Command(alert_cmd + "\r", 500, out Result, 250))
                 return false;
             if (!Result.Trim().StartsWith("OK"))
                 return false;
@@ -366,7 +366,6 @@ namespace GarlaFen
 			// The clock is set as whole seconds since 1970-01-01, and dt is subtracted as given
 			// without conversion to UTC. For example, 1970-01-02 00:00 gives 86400.
 			uint seconds = (uint)((dt-stampBase).TotalSeconds);
-			string timestampr=seconds.ToString();
             
             string Result;
 			if (!_connection.Command("time_set("+seconds.ToString()+")\r",500,out Result, 250))
@@ -435,7 +434,7 @@ namespace GarlaFen
 
         public override ConfigIdCodeFormat[] GetAvailableFormats()
         {
-            ConfigIdCodeFormat[] formats = new ConfigIdCodeFormat[] { 
+            return new ConfigIdCodeFormat[] { 
                 PredefinedConfigs.FactoryDefaults_6000(),
                 PredefinedConfigs.FactoryDefaults_8030(),
                 PredefinedConfigs.FactoryDefaults_9030(),
@@ -452,8 +451,6 @@ namespace GarlaFen
                 PredefinedConfigs._zebra_printer(),
                 PredefinedConfigs._country_uruguay(),
                 PredefinedConfigs._country_us() };
-
-            return formats;
         }
 
         public override bool ApplyFormat(ConfigIdCodeFormat id)
@@ -469,12 +466,11 @@ namespace GarlaFen
             if(cmds==null)
                 return false;
             
-            string response="";
+            string response;
             // The commands in comm_str are comma-separated and sent in order, stopping at the
             // first one whose reply does not start with OK.
             foreach(string var_cmd in cmds)
             {
-                response="";
                 if (!_connection.Command(var_cmd+"\r", 5000, out response, 250))
                     return false;
                 if (!response.StartsWith("OK"))

@@ -66,7 +66,7 @@ namespace GarlaFen
             while (rx.Count > 0)
             {
                 // Bytes are dropped until a 0x00 marker, since each record starts with 0x00.
-                while (rx.Count > 0 && rx[0] != (byte)0)
+                while (rx.Count > 0 && rx[0] != 0)
                     rx.RemoveAt(0);
 
                 if (rx.Count < 3)
@@ -82,12 +82,12 @@ namespace GarlaFen
                 }
                 else
                 {
-                    int start;
-                    ReaderFile f = new ReaderFile(); ;
+                    int offset;
+                    ReaderFile f = new ReaderFile();
                     if (rx[2] == (byte)'a')
                     {
-                        start = parse_tag_file(rx, ref f);
-                        if (start > 0)
+                        offset = parse_tag_file(rx, ref f);
+                        if (offset > 0)
                             files.Add(f);
                     }
                     else //Not a file ID. Only data we care for is file ID
@@ -97,13 +97,13 @@ namespace GarlaFen
                     }
 
 
-                    if (start > 0)
+                    if (offset > 0)
                     {
                         // The parsed record is removed, up to the name's terminating null, which
                         // the next scan drops.
-                        rx.RemoveRange(0, start);
+                        rx.RemoveRange(0, offset);
                     }
-                    else if(start < 0)
+                    else if(offset < 0)
                     {
                         //we probably got all the data we ever going to get
                         break;
@@ -130,13 +130,13 @@ namespace GarlaFen
             int ptr = 3; //skip cmd letter and null
             string file_name = "";
             uint file_header_length = 0;
-            uint file_id = 0;
+            uint tag_count = 0;
             uint field_count = 0;
             string[] fields = null;
 
             // The counters are little-endian: the bytes 02 00 00 00 give 2.
             for (int i = 0; i < 4; i++) file_header_length |= ((uint)rx[ptr++]) << 8 * i;
-            for (int i = 0; i < 4; i++) file_id |= ((uint)rx[ptr++]) << 8 * i;
+            for (int i = 0; i < 4; i++) tag_count |= ((uint)rx[ptr++]) << 8 * i;
             for (int i = 0; i < 4; i++) field_count |= ((uint)rx[ptr++]) << 8 * i;
 
             //each field takes at least its terminating null in the received data
@@ -162,7 +162,7 @@ namespace GarlaFen
             while (ptr < rx.Count && rx[ptr] != 0)
                 file_name += ((char)rx[ptr++]).ToString();
 
-            f = new ReaderFile(file_name, file_name, null, (int)file_id, fields);
+            f = new ReaderFile(file_name, file_name, null, (int)tag_count, fields);
             // Returns the position of the byte after the file name, which the caller removes.
             return ptr;
         }

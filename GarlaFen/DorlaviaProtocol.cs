@@ -57,7 +57,6 @@ namespace GarlaFen
 
         private string CheckSum(string Command)
         {
-            string CheckSumHex="";
             int ByteSum;
             // The checksum covers everything after the "write_tag " prefix. It is the sum of the
             // character codes as 4-digit uppercase hex, for example "AB" gives 0x41+0x42 = 0083.
@@ -66,44 +65,38 @@ namespace GarlaFen
             for (int count = 0; count < ActualCommand.Length; count++)
             {
                 ByteSum = ByteSum
-                    + ActualCommand.Substring(count, 1).ToCharArray()[0];
+                    + ActualCommand[count];
             }
-            CheckSumHex = String.Format("{0:X4}", ByteSum);
-            return CheckSumHex;
+            return String.Format("{0:X4}", ByteSum);
         }
         private string ConvertDec_Hex(string Number)
         {
-            ulong hexnumber;
-            string hexstring;
-
             // The tag text is expected as three country digits, one separator, then twelve ID
             // digits, for example "982 000123456789". Shorter input makes Substring throw.
-            hexnumber = GetHexValue("1", "0", "0", "0", "0", Number.Substring(0, 3), Number.Substring(4, 12));
-            hexstring = String.Format("{0:X}", hexnumber);
-            return hexstring;
+            return String.Format("{0:X}", GetTagValue("1", "0", "0", "0", "0", Number.Substring(0, 3), Number.Substring(4, 12)));
         }
-        private ulong GetHexValue(string animalBit, string retag, string usercode, string reserved, string datablock, string countrycode, string animalid)
+        private ulong GetTagValue(string animalBit, string retag, string usercode, string reserved, string datablock, string countrycode, string animalid)
         {
-            ulong temp = 0;
-            ulong temp2 = 0;
-            ulong.TryParse(animalBit, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out temp);
+            ulong part = 0;
+            ulong tag_value = 0;
+            ulong.TryParse(animalBit, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out part);
             // Builds the 64-bit tag value. The animal flag goes in bit 63, the country code is
             // shifted to bit 38, and the 12-digit ID fills the low bits.
-            temp2 += temp << 63;
-            ulong.TryParse(retag, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out temp);
-            temp2 += temp << 60;
-            ulong.TryParse(usercode, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out temp);
-            temp2 += temp << 55;
-            ulong.TryParse(reserved, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out temp);
-            temp2 += temp << 49;
-            ulong.TryParse(datablock, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out temp);
-            temp2 += temp << 48;
-            ulong.TryParse(countrycode, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out temp);
-            temp2 += temp << 38;
-            ulong.TryParse(animalid, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out temp);
-            temp2 += temp;
+            tag_value += part << 63;
+            ulong.TryParse(retag, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out part);
+            tag_value += part << 60;
+            ulong.TryParse(usercode, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out part);
+            tag_value += part << 55;
+            ulong.TryParse(reserved, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out part);
+            tag_value += part << 49;
+            ulong.TryParse(datablock, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out part);
+            tag_value += part << 48;
+            ulong.TryParse(countrycode, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out part);
+            tag_value += part << 38;
+            ulong.TryParse(animalid, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.CurrentCulture, out part);
+            tag_value += part;
 
-            return temp2;
+            return tag_value;
         }
 
         protected abstract string dorlavia_upload_timestamp_format(DateTime dt);
@@ -113,25 +106,25 @@ namespace GarlaFen
         private bool WriteSessionTags(string Id, string Number,DateTime dt, string[] Fields)
 		{
             string Result = "";
-            string SessionTagNumber = "write_tag " + Id;
+            string tag_command = "write_tag " + Id;
             string AnimalId;
-            string TagString = "";
+            string fields_text = "";
             AnimalId = ConvertDec_Hex(Number);
 
-            SessionTagNumber = SessionTagNumber + "," + AnimalId + ",";
-			SessionTagNumber+=dorlavia_upload_timestamp_format(dt);
+            tag_command = tag_command + "," + AnimalId + ",";
+			tag_command+=dorlavia_upload_timestamp_format(dt);
             if (Fields != null)
             {
                 for (int count = 0; count < Fields.Length; count++)
                 {
-                    TagString += ",";
+                    fields_text += ",";
                     if (Fields[count] != null)
                     {
                         // Fields longer than 16 characters are shortened in the caller's array
                         // itself. A null field leaves only its separating comma.
                         if (Fields[count].Length > UploadUserfieldsMaxLength)
                             Fields[count] = Fields[count].Substring(0, UploadUserfieldsMaxLength);
-                        TagString += "\"" + Fields[count] + "\"";
+                        fields_text += "\"" + Fields[count] + "\"";
                     }
                 }
             }
@@ -141,19 +134,19 @@ namespace GarlaFen
                 // number of columns.
                 for (int count = 0; count < 4; count++)
                 {
-                    TagString += ",";
-                    TagString += " ";
+                    fields_text += ",";
+                    fields_text += " ";
                 }
             }
-            SessionTagNumber = SessionTagNumber
-                + TagString
+            tag_command = tag_command
+                + fields_text
                 + ",";
 
-            SessionTagNumber += CheckSum(SessionTagNumber);
+            tag_command += CheckSum(tag_command);
 
             for (int attempt = 0; attempt < 3; attempt++)
             {
-				if (!_connection.Command(SessionTagNumber + "\r",1000,out Result, 100))
+				if (!_connection.Command(tag_command + "\r",1000,out Result, 100))
 					throw new Exception("write_tag command failed");
                 // Keeps collecting any buffered reply until an OK appears or nothing more is
                 // pending. The line is then resent up to three times, 500 ms apart.

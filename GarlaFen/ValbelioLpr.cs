@@ -173,7 +173,6 @@ namespace GarlaFen
         {
             List<ReaderFile> files = new List<ReaderFile>();
 
-            files = new List<ReaderFile>();
             files.Add(new ReaderFile("Session 1", "1", count: GetTagCount()));
             file_cache.Clear();
 
@@ -335,7 +334,7 @@ namespace GarlaFen
                 // If the variable cannot be read, the setter throws InvalidOperationException; if
                 // it is not in the loaded list, it throws ArgumentException.
                 if (!GetVariable((int)ValbelioDorlaviaReader.Variables.Bluetooth_Power, out current)) throw new InvalidOperationException("Cannot read variable 303");
-                bool bt_status = current == "1" ? true : false;
+                bool bt_status = current == "1";
                 if (bt_status == value) return;
 
                 if ((vars == null) || (vars.Count < 1))
@@ -409,14 +408,13 @@ namespace GarlaFen
 
         public override ConfigIdCodeFormat[] GetAvailableFormats()
         {
-            ConfigIdCodeFormat[] format = new ConfigIdCodeFormat[]
+            return new ConfigIdCodeFormat[]
             {
                 PredefinedConfigs.FactoryDefaults(),
                 PredefinedConfigs._15digit(),
                 PredefinedConfigs._16digit(),
                 PredefinedConfigs._iso_notime()
             };
-            return format;
         }
 
         /// <summary>
@@ -524,7 +522,7 @@ namespace GarlaFen
         public static bool ReadyToReprogram()
         {
             USB.USBClass.DeviceProperties properties = default(USB.USBClass.DeviceProperties);
-            return USB.USBClass.GetUSBDevice((uint)VID, (uint)PID, ref properties, false, "HIDClass");
+            return USB.USBClass.GetUSBDevice(VID, PID, ref properties, false, "HIDClass");
         }
     }
 

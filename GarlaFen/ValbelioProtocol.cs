@@ -91,8 +91,6 @@ namespace GarlaFen
         public override ReaderFile[] GetFileList()
         {
             List<ReaderFile> files = new List<ReaderFile>();
-
-            files = new List<ReaderFile>();
             files.Add(new ReaderFile("Session 1", "1", count: GetTagCount()));
             file_cache.Clear();
 
@@ -407,7 +405,7 @@ namespace GarlaFen
                 // Reads the live value first and writes only on a change; throws if the variable
                 // cannot be read or found.
                 if (!GetVariable((int)ValbelioDorlaviaReader.Variables.Bluetooth_Power, out current)) throw new InvalidOperationException("Cannot read variable 303");
-                bool bt_status = current == "1" ? true : false;
+                bool bt_status = current == "1";
                 if (bt_status == value) return;
 
                 if ((vars == null) || (vars.Count < 1))
@@ -435,7 +433,7 @@ namespace GarlaFen
 
         public override ConfigIdCodeFormat[] GetAvailableFormats()
         {
-            ConfigIdCodeFormat[] format = new ConfigIdCodeFormat[]
+            return new ConfigIdCodeFormat[]
             {
                 PredefinedConfigs.FactoryDefaults(),
                 PredefinedConfigs._15digit(),
@@ -450,7 +448,6 @@ namespace GarlaFen
                 PredefinedConfigs._country_uruguay(),
                 PredefinedConfigs._country_us()
             };
-            return format;
         }
 
         /// <summary>

@@ -222,7 +222,7 @@ namespace GarlaFen
             //write_header [[filename],[field1],[field2],[field3],[field4]][CR] 
             //[[OK(File ID for write_tags)|--ERR (error #)]][CR]
 
-            string lparams = "write_header 0,\"" + SessionName + "\"";
+            string line_cmd = "write_header 0,\"" + SessionName + "\"";
             for (int i = 0; Fields != null && i < Fields.Length; i++)
             {
                 // Every field is sent as exactly 3 characters: "AB" becomes "AB " and "Weight"
@@ -233,12 +233,12 @@ namespace GarlaFen
                 else if (str.Length < 3)
                     str = str.PadRight(3, ' ');
 
-                lparams += ",";
-                lparams += "\"" + str + "\"";
+                line_cmd += ",";
+                line_cmd += "\"" + str + "\"";
             }
 
             string rps;
-            if (!_connection.Command(lparams + "\r", 1000, out rps, 400))
+            if (!_connection.Command(line_cmd + "\r", 1000, out rps, 400))
                 throw new Exception("write_header command failed");
 
             rps = rps.Trim();
@@ -361,7 +361,7 @@ namespace GarlaFen
 		public string GetLanguage()
 		{
 			string value;
-            if (!this.GetVariable(300, out value)) /// "RS4x0 language var"
+            if (!this.GetVariable((int)ValbelioDorlaviaReader.Variables.Output_Language, out value))
                 return string.Empty;
 			// The language is found by substring in the lower-cased value of variable 300.
 			// Anything not recognised falls back to "en".
@@ -396,9 +396,9 @@ namespace GarlaFen
 				GetVariables();
 			}
 			ConfigVariable lang_var = null;
-            if (vars.Find(n => (int)n.ID == 300) != null) /// "RS4x0 language var"
+            if (vars.Find(n => (int)n.ID == (int)ValbelioDorlaviaReader.Variables.Output_Language) != null)
             {
-                lang_var = vars.Find(n => (int)n.ID == 300); /// "RS4x0 language var"
+                lang_var = vars.Find(n => (int)n.ID == (int)ValbelioDorlaviaReader.Variables.Output_Language);
             }
 			else
 				return; // variable doesn't exist
@@ -524,19 +524,19 @@ namespace GarlaFen
                 DorlaviaConfigVariable var = (DorlaviaConfigVariable)vars[i];
                 if ((int)var.ID == 309 && var.Type == ConfigVariableType.ByteArray)
                 {
-                    string mystr = "";
+                    string mac_text = "";
                     for (int j = 0; j < vars[i].Value.Length; j++)
                     {
                         // A colon goes before every second character after the first, so "001122"
                         // becomes "00:11:22".
                         if (j > 0 && j % 2 == 0)
-                            mystr += ":";
-                        mystr += vars[i].Value[j].ToString();
+                            mac_text += ":";
+                        mac_text += vars[i].Value[j].ToString();
                     }
                     // The variable is replaced with a MACAddress-typed copy. The loop stops after
                     // the first match.
                     vars[i] = new ValbelioConfigVariable(var, ConfigVariableType.MACAddress);
-                    vars[i].Value = mystr;
+                    vars[i].Value = mac_text;
                     break;
                 }
             }
@@ -641,7 +641,7 @@ namespace GarlaFen
 
         public override ConfigIdCodeFormat[] GetAvailableFormats()
         {
-            ConfigIdCodeFormat[] formats = new ConfigIdCodeFormat[]
+            return new ConfigIdCodeFormat[]
             {
                 PredefinedConfigs.FactoryDefaults(),
                 PredefinedConfigs._15digit(),
@@ -656,7 +656,6 @@ namespace GarlaFen
                 PredefinedConfigs._country_uruguay(),
                 PredefinedConfigs._country_us()                   
             };
-            return formats;
         }
 
         public override bool ApplyFormat(ConfigIdCodeFormat id)
@@ -669,25 +668,25 @@ namespace GarlaFen
                 return _connection.Command("load_defaults\r", 1000, out rps, 250) && rps.Contains("OK");
             }
 
-            DorlaviaPredefinedConfigVars themeVars = null;
+            DorlaviaPredefinedConfigVars config_vars = null;
             foreach (DorlaviaPredefinedConfigVars var in format_vars)
             {
                 if (var.format == id)
                 {
-                    themeVars = var;
+                    config_vars = var;
                     break;
                 }
             }
 
             // A format offered by GetAvailableFormats but missing from format_vars cannot be
             // applied and returns false.
-            if (themeVars == null)
+            if (config_vars == null)
                 return false;
 
             string param_str = "";
             int i = 0;
             int[] var_ids = var_ids0;
-            int var_index = themeVars.var_index;
+            int var_index = config_vars.var_index;
             if (var_index == 1)
                 var_ids = var_ids1;
             else
@@ -699,7 +698,7 @@ namespace GarlaFen
             
             // If the counts differ, the IDs and values would pair up wrongly, so nothing is
             // written.
-            if (var_ids.Length != themeVars.var_values.Length)
+            if (var_ids.Length != config_vars.var_values.Length)
             {
                 return false;
             }
@@ -709,7 +708,7 @@ namespace GarlaFen
             foreach (int var in var_ids)
             {
                 param_str = "vw ";
-                param_str += var_ids[i].ToString() + " " + themeVars.var_values[i] + char.ConvertFromUtf32(13);
+                param_str += var_ids[i].ToString() + " " + config_vars.var_values[i] + "\r";
 
                 if (!_connection.Command(param_str, 1500, out rps, 500))
                     return false;
