@@ -8,11 +8,11 @@ namespace GarlaFen
 		public readonly string example; // example output for this configuration
 		public readonly int group;
 
-		public ConfigIdCodeFormat(PredefinedConfigOptions id, string name, string desc1, string example, int group)
+		public ConfigIdCodeFormat(PredefinedConfigOptions id, string name, string description_en, string example, int group)
 		{
 			this.id = id;
 			this.name = name;
-			description_en = desc1;
+			this.description_en = description_en;
 			this.example = example;
 			this.group = group;
 		}

@@ -86,7 +86,7 @@ namespace GarlaFen
         {
             get
             {
-                return (ushort)((rfid >> 38) & (ulong)0x3FF); // Country Code 10 Bits
+                return (ushort)((rfid >> 38) & 0x3FF); // Country Code 10 Bits
             }
         }
 
@@ -215,7 +215,6 @@ namespace GarlaFen
                     // little-endian bytes, leaving bytes 0 and 5 out.
                     if (this.rfid > 999999999) // then 10 digit + AVID
                     {
-                        AVIDbyte = new byte[8];
                         AVIDbyte = BitConverter.GetBytes(this.rfid);
                         return (string.Format("AVID*{0:D3}*{1:D3}*{2:D3}", (AVIDbyte[1] << 8) + AVIDbyte[2], (AVIDbyte[3] << 8) + AVIDbyte[4], (AVIDbyte[6] << 8) + AVIDbyte[7]));
                     }

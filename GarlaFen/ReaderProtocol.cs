@@ -229,7 +229,7 @@ namespace GarlaFen
             }
         }
 
-        virtual protected void closing_connection() { return; }
+        virtual protected void closing_connection() { }
         #endregion
 
         #region Live Tag Listening

@@ -146,12 +146,12 @@ namespace GarlaFen
                 // current value raises no event and leaves _HasChanged alone.
                 if (this.InitialCharacter != value)
                 {
-                    int iBitsToState = (int)value;
+                    int iBitsToSet = (int)value;
                     lock (m_oLockIdCodeFormat)
                     {
                         // (x & MASK_NOT_InitialCharacter): Clear bitfield
-                        // replace it with iBitsToState.
-                        m_iIdCodeFormat = m_iIdCodeFormat & ~MASK_InitialCharacter | iBitsToState; // Bits 24,22,21 are preserved
+                        // replace it with iBitsToSet.
+                        m_iIdCodeFormat = m_iIdCodeFormat & ~MASK_InitialCharacter | iBitsToSet; // Bits 24,22,21 are preserved
                     }
                     // Raised outside the lock, so handlers run without it held.
                     OnPropertyChanged("InitialCharacter");
@@ -174,12 +174,12 @@ namespace GarlaFen
             {
                 if (this.RecordDelimiterCharacter != value)
                 {
-                    int iBitsToState = (int)value;
+                    int iBitsToSet = (int)value;
                     lock (m_oLockIdCodeFormat)
                     {
                         // (x & MASK_NOT_InitialCharacter): Clear bitfield
-                        // replace it with iBitsToState.
-                        m_iIdCodeFormat = m_iIdCodeFormat & ~MASK_RecordDelimiter | iBitsToState; // Bits 24,22,21 are preserved
+                        // replace it with iBitsToSet.
+                        m_iIdCodeFormat = m_iIdCodeFormat & ~MASK_RecordDelimiter | iBitsToSet; // Bits 24,22,21 are preserved
                     }
                     OnPropertyChanged("RecordDelimiterCharacter");
                 }
@@ -200,12 +200,12 @@ namespace GarlaFen
             {
                 if (this.TagTypeIdentifier != value)
                 {
-                    int iBitsToState = (int)value;
+                    int iBitsToSet = (int)value;
                     lock (m_oLockIdCodeFormat)
                     {
                         // (x & MASK_NOT_InitialCharacter): Clear bitfield
-                        // replace it with iBitsToState.
-                        m_iIdCodeFormat = m_iIdCodeFormat & ~MASK_TagTypeIdentifierStyle | iBitsToState; // Bits 24,22,21 are preserved
+                        // replace it with iBitsToSet.
+                        m_iIdCodeFormat = m_iIdCodeFormat & ~MASK_TagTypeIdentifierStyle | iBitsToSet; // Bits 24,22,21 are preserved
                     }
                     OnPropertyChanged("TagTypeIdentifier");
                 }
@@ -272,7 +272,7 @@ namespace GarlaFen
         {
             get
             {
-                return ((m_iIdCodeFormat & MASK_RawFormat) == 1024);
+                return ((m_iIdCodeFormat & MASK_RawFormat) == MASK_RawFormat);
             }
             set
             {
@@ -281,9 +281,9 @@ namespace GarlaFen
                     lock (m_oLockIdCodeFormat)
                     {
                         if (value)
-                            m_iIdCodeFormat |= 1024; // Bits 24,22,21 are preserved
+                            m_iIdCodeFormat |= MASK_RawFormat; // Bits 24,22,21 are preserved
                         else
-                            m_iIdCodeFormat &= ~1024; ; // Bits 24,22,21 are preserved
+                            m_iIdCodeFormat &= ~MASK_RawFormat; // Bits 24,22,21 are preserved
                     }
                     OnPropertyChanged("RawFormat");
                 }
@@ -327,12 +327,12 @@ namespace GarlaFen
             set {
                 if (this.SendDuplicatesNew != value) {
 
-                    int iBitsToState = (int)value;
+                    int iBitsToSet = (int)value;
                     lock (m_oLockIdCodeFormat) {
 
                         // (x & MASK_NOT_InitialCharacter): Clear bitfield
-                        // replace it with iBitsToState.
-                        m_iIdCodeFormat = m_iIdCodeFormat & ~MASK_SendDuplicatesNew | iBitsToState; // Bits 24,22,21 are preserved
+                        // replace it with iBitsToSet.
+                        m_iIdCodeFormat = m_iIdCodeFormat & ~MASK_SendDuplicatesNew | iBitsToSet; // Bits 24,22,21 are preserved
                     }
                     OnPropertyChanged("SendDuplicatesNew");
                 }
@@ -608,12 +608,12 @@ namespace GarlaFen
             {
                 if (this.SearchDuplicates != value)
                 {
-                    int iBitsToState = (int)value;
+                    int iBitsToSet = (int)value;
                     lock (m_oLockIdCodeMemorySetings)
                     {
                         // (x & MASK_NOT_InitialCharacter): Clear bitfield
-                        // replace it with iBitsToState.
-                        m_iIdCodeMemorySetings = m_iIdCodeMemorySetings & ~MASK_SearchDuplicates | iBitsToState; // Bits 24,22,21 are preserved
+                        // replace it with iBitsToSet.
+                        m_iIdCodeMemorySetings = m_iIdCodeMemorySetings & ~MASK_SearchDuplicates | iBitsToSet; // Bits 24,22,21 are preserved
                     }
                     OnPropertyChanged("SearchDuplicates");
                 }
