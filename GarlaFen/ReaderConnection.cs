@@ -13,11 +13,11 @@ namespace GarlaFen
         public abstract string Name { get; }
         protected abstract bool do_connect();
         protected abstract bool do_disconnect();
-        protected abstract bool do_send(byte[] tx, int offset, int lenght);
+        protected abstract bool do_send(byte[] tx, int offset, int length);
         protected abstract Encoding get_encoding();
         public abstract int ReceivedLength();
         public abstract string ReceivedString(int length = -1);
-        public abstract byte[] ReceivedBytes(int lenght = -1);
+        public abstract byte[] ReceivedBytes(int length = -1);
         public abstract byte ReadByte();
 
         public bool Open()

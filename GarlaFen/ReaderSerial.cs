@@ -293,7 +293,7 @@ namespace GarlaFen
             var names = rk.GetValueNames();
             foreach (var name in names)
             {
-                string test = "";
+                string prefix = "";
                 var subKey = rk.OpenSubKey((string)rk.GetValue(name));
                 if (subKey != null) subKey.Close();
                 rk.Flush();
@@ -304,25 +304,25 @@ namespace GarlaFen
                 if (index == -1) continue;
                 string sub = name.Substring(index + 1);
                 if (!sub.Contains("\\")) continue;
-                test = name.Split('\\')[2];
-                bool test_ok = false;
+                prefix = name.Split('\\')[2];
+                bool keep = false;
                 // With no defs, devices whose prefix starts with Bth, Ser or Pro are skipped; with
                 // defs, only prefixes starting with one of them are kept.
                 if (defs == null)
                 {
-                    if ((!test.StartsWith("Bth")) && (!test.StartsWith("Ser")) && (!test.StartsWith("Pro"))) test_ok = true;
+                    if ((!prefix.StartsWith("Bth")) && (!prefix.StartsWith("Ser")) && (!prefix.StartsWith("Pro"))) keep = true;
                 }
                 else
                 {
                     foreach (var t in defs)
-                        if (test.StartsWith(t))
+                        if (prefix.StartsWith(t))
                         {
-                            test_ok = true;
+                            keep = true;
                             break;
                         }
                 }
 
-                if (!test_ok) continue;
+                if (!keep) continue;
                 if (port.StartsWith("COM"))
                 {
                     // Only digits after "COM" are kept, so a stray suffix on "COM12" still yields

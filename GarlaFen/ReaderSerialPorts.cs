@@ -26,8 +26,7 @@ namespace GarlaFen
             int i = 0;
             while (count>0)
             {
-                string name=devices[i];
-                ports.Add(name);
+                ports.Add(devices[i]);
                 i++; count--;
             }
             
@@ -63,8 +62,7 @@ namespace GarlaFen
             ports = new Collection<string>();
             while (count>0)
             {
-                string name=devices[i++]; 
-                ports.Add(name);
+                ports.Add(devices[i++]);
                 count--;
             }
             return ports;
@@ -88,8 +86,7 @@ namespace GarlaFen
             ports = new Collection<string>();
             while (count > 0)
             {
-                string name=devices[i++];
-                ports.Add(name);
+                ports.Add(devices[i++]);
                 count--;
             }
             return ports;

@@ -177,7 +177,7 @@ namespace GarlaFen
         }
       }
 
-      protected override bool do_send(byte[] tx , int offset, int lenght)
+      protected override bool do_send(byte[] tx , int offset, int length)
       {
         lock (lock_obj)
         {
@@ -188,7 +188,7 @@ namespace GarlaFen
           }
           try
           {
-            stream.Write(tx,offset,lenght);
+            stream.Write(tx,offset,length);
           }
           catch (Exception ex)
           {

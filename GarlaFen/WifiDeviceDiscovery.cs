@@ -47,7 +47,7 @@ namespace GarlaFen
             Byte[] dgram = Encoding.ASCII.GetBytes("Wazzaup rm4 bitces!!!!!");
             try
             {
-                Int32 countSent = (Int32)client.Send(dgram, dgram.Length, ep);
+                client.Send(dgram, dgram.Length, ep);
             }
             catch (SocketException)
             {
@@ -98,7 +98,7 @@ namespace GarlaFen
         private void SearchDevices()
         {
             Broadcast();
-            int noClientnConnected = 0;
+            int idle_polls = 0;
             while (true)
             {
 
@@ -106,7 +106,7 @@ namespace GarlaFen
                 {
                     // The counter resets only when a reader connects. After more than 20 idle
                     // polls (about 2 s) the broadcast repeats on every 100 ms poll.
-                    if (noClientnConnected++ > 20)
+                    if (idle_polls++ > 20)
                     {
                         Broadcast();
                     }
@@ -114,7 +114,7 @@ namespace GarlaFen
                     continue;
 
                 }
-                noClientnConnected = 0;
+                idle_polls = 0;
                 TcpClient client = listener.AcceptTcpClient();
                 Console.WriteLine("[Client connected]");
                 NetworkStream stream = client.GetStream();
@@ -122,13 +122,12 @@ namespace GarlaFen
                 string data = null;
                 Byte[] bytes = new Byte[1024];
 
-                string msg = "rid\r\n";
-                Byte[] msgbytes = System.Text.Encoding.ASCII.GetBytes(msg);
+                Byte[] msgbytes = System.Text.Encoding.ASCII.GetBytes("rid\r\n");
                 stream.Write(msgbytes, 0, msgbytes.Length);
-                int i;
+                int count;
                 // A single read of up to 1024 bytes is taken as the whole device name.
-                i = stream.Read(bytes, 0, bytes.Length);
-                data = System.Text.Encoding.ASCII.GetString(bytes, 0, i);
+                count = stream.Read(bytes, 0, bytes.Length);
+                data = System.Text.Encoding.ASCII.GetString(bytes, 0, count);
                 Console.WriteLine("Received: {0}", data);
 
                 // The open TcpClient is handed to the handler and not closed here. The event is

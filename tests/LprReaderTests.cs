@@ -57,7 +57,7 @@ namespace Tests
                 Assert.Equal("1 (15 Digits)", format.Value);
                 Assert.Equal("LPR-0001", basic.Single(v => (int)v.ID == 342).Value);
                 Assert.Equal("Bluetooth Settings", basic.Single(v => (int)v.ID == 309).Group);
-                Assert.DoesNotContain(basic, v => (int)v.ID == 300);
+                Assert.DoesNotContain(basic, v => (int)v.ID == (int)ValbelioDorlaviaReader.Variables.Output_Language);
 
                 ConfigVariable name = basic.Single(v => (int)v.ID == 342);
                 name.Value = "Barn 2";
