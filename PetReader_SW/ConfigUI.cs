@@ -29,8 +29,7 @@ namespace PetReader_SW
             // No handler can be attached yet, so this raise reaches nobody.
             Modified = false;
 
-            string textString = var.Name;
-            InputControl.Text = textString;
+            InputControl.Text = var.Name;
             // The setting's ID becomes the control name, so the control can be looked up by ID.
             InputControl.Name = var.ID.ToString();
         }
@@ -211,17 +210,17 @@ namespace PetReader_SW
 
             // Separators are removed before checking, so "0A:1B:2C" becomes "0A1B2C". That result
             // is compared with the reader's value as stored.
-            string location = box.Value.Replace(":","").Trim();
+            string hex = box.Value.Replace(":","").Trim();
 
-            if (!isHex(location))
+            if (!isHex(hex))
             {
                 box.Error = true;
             }
-            else if (location.Length < Variable.Min*2 || location.Length > Variable.Max*2)
+            else if (hex.Length < Variable.Min*2 || hex.Length > Variable.Max*2)
             {
                 box.Error = true;
             }
-            else if (location != Variable.Value)
+            else if (hex != Variable.Value)
             {
                 box.Bold = true;
                 Modified = true;

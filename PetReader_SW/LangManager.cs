@@ -59,11 +59,11 @@ namespace PetReader_SW
         {
             string str = string.Empty;
             // A resource of "frmAbout" gives the base name "PetReader_SW.frmAbout".
-            ResourceManager s_oResMan = new ResourceManager("PetReader_SW." + resource, System.Reflection.Assembly.GetExecutingAssembly());
+            ResourceManager resMan = new ResourceManager("PetReader_SW." + resource, System.Reflection.Assembly.GetExecutingAssembly());
 
             try
             {
-                str = s_oResMan.GetString(labelName, s_oCultureInfo);
+                str = resMan.GetString(labelName, s_oCultureInfo);
             }
             catch
             {
@@ -79,13 +79,11 @@ namespace PetReader_SW
         /// <returns></returns>
         public static string GetLang()
         {
-            return s_oCultureInfo.TwoLetterISOLanguageName.ToString();
+            return s_oCultureInfo.TwoLetterISOLanguageName;
         }
 
         public static void ApplyCulture(Form form)
         {
-            System.Globalization.CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
-
             System.ComponentModel.ComponentResourceManager cr = new System.ComponentModel.ComponentResourceManager(form.GetType());
 
             // Only non-public fields declared on the form's own class are visited, so controls

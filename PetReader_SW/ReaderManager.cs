@@ -136,8 +136,7 @@ namespace PetReader_SW
 		void new_connection_thread(object o_connection)
 		{
 			ReaderConnection connection = (ReaderConnection)o_connection;
-			bool ret = TestNewConnection(connection);
-			connection_result(ret);
+			connection_result(TestNewConnection(connection));
 		}
 
 		public bool TestNewConnection(ReaderConnection connection)
@@ -245,8 +244,7 @@ namespace PetReader_SW
 				{
 					connection_message(Resource_Labels.SettingClock);
 
-					DateTime dt = DateTime.Now;
-					if (!((IReaderClock)device).SetClock(dt))
+					if (!((IReaderClock)device).SetClock(DateTime.Now))
 					{
 						connection_message(Resource_Labels.SettingClockFailed);
 					}
@@ -267,10 +265,10 @@ namespace PetReader_SW
 			//Ensure language is correct
 			if (device is IReaderLocalizable)
 			{
-				var l = ((IReaderLocalizable)device).GetLanguage();
+				var language = ((IReaderLocalizable)device).GetLanguage();
 				// The language is written only when the reader's setting differs from the saved
 				// one.
-				if (l != Properties.Settings.Default.Language)
+				if (language != Properties.Settings.Default.Language)
 				{
 					connection_message(Resource_Labels.SettingLanguage);
 					((IReaderLocalizable)device).SetLanguage(Properties.Settings.Default.Language);

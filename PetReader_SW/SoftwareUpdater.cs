@@ -116,7 +116,7 @@ namespace PetReader_SW
 
         public bool FindUpdate(out SoftwareUpdater.UpdateInformation update)
         {
-            bool isPublicUri = false;
+            bool useLocalFirmware = false;
             string downloadUrl = GetUri(Application.StartupPath);
             List<NewVersion> newVersionList = null;
             NewVersion new_version = null;
@@ -141,11 +141,11 @@ namespace PetReader_SW
             }
             catch (Exception e)
             {
-                isPublicUri = true;
+                useLocalFirmware = true;
                 update.Message = e.Message;
                 Console.WriteLine(update.Message);
             }
-            if (isPublicUri)
+            if (useLocalFirmware)
             {
                 //If we catch, hard code to the firmware directory that is known
                 downloadUrl = Application.StartupPath + "/firmware/";
@@ -210,7 +210,7 @@ namespace PetReader_SW
 
         public bool FindBtUpdate(out SoftwareUpdater.UpdateInformation update)
         {
-            bool isPublicUri = false;
+            bool useLocalFirmware = false;
             string downloadUrl = GetUri(Application.StartupPath);
             List<NewVersion> newVersionList = null;
             NewVersion new_version = null;
@@ -235,10 +235,10 @@ namespace PetReader_SW
             }
             catch (Exception e)
             {
-                isPublicUri = true;
+                useLocalFirmware = true;
                 update.Message = e.Message;
             }
-            if (isPublicUri)
+            if (useLocalFirmware)
             {
                 //If we catch, hard code to the firmware directory that is known
                 downloadUrl = Application.StartupPath + "/firmware/";
@@ -304,13 +304,13 @@ namespace PetReader_SW
         {
             NewVersion o = null;
             // With no hardware given, every version's file fits and the first listed is taken.
-            string app_part_number = hardware_ver.Length > 0 ? hardware_ver.Substring(0, 5) : "";
-            string app_revision = hardware_ver.Length > 0 ? hardware_ver.Substring(7, 2) : "";
+            string hw_part_number = hardware_ver.Length > 0 ? hardware_ver.Substring(0, 5) : "";
+            string hw_revision = hardware_ver.Length > 0 ? hardware_ver.Substring(7, 2) : "";
 
             
             foreach (NewVersion n in newVersionList)
             {
-                if (n.filename.Contains(app_part_number) && n.filename.Contains(app_revision))
+                if (n.filename.Contains(hw_part_number) && n.filename.Contains(hw_revision))
                 {
                     
                     o = n;
@@ -343,7 +343,7 @@ namespace PetReader_SW
         {
             if (e.Error == null)
             {
-                string tempArch = string.Empty;
+                string relativePath = string.Empty;
                 string curr_path = download_filename.Substring(0, download_filename.LastIndexOf(Path.DirectorySeparatorChar)+1);
                 string subdirVersion = null;
 
@@ -351,27 +351,27 @@ namespace PetReader_SW
 
                 if (download_uri.Contains("Tests/"))
                 {
-                    tempArch = download_uri.Substring(download_uri.IndexOf("Tests/") + 6);
+                    relativePath = download_uri.Substring(download_uri.IndexOf("Tests/") + 6);
                 }
                 else if (download_uri.Contains("Update/"))
                 {
-                    tempArch = download_uri.Substring(download_uri.IndexOf("Update/") + 7);
+                    relativePath = download_uri.Substring(download_uri.IndexOf("Update/") + 7);
                 }
                 else
                 {
-                    tempArch = download_uri.Substring(download_uri.LastIndexOf("firmware/") + 9);
+                    relativePath = download_uri.Substring(download_uri.LastIndexOf("firmware/") + 9);
                 }
 
-                subdirVersion = tempArch.Substring(0, tempArch.IndexOf("/"));
+                subdirVersion = relativePath.Substring(0, relativePath.IndexOf("/"));
 
-                string saveDir =  curr_path + subdirVersion + ext;
+                string savePath =  curr_path + subdirVersion + ext;
 
-                if (File.Exists(saveDir))
-                    File.Delete(saveDir);
+                if (File.Exists(savePath))
+                    File.Delete(savePath);
 
-                File.Move(download_filename, saveDir);
+                File.Move(download_filename, savePath);
 
-                DownloadComplete(this, new DownloadCompleteEventArgs(true, saveDir, String.Empty));
+                DownloadComplete(this, new DownloadCompleteEventArgs(true, savePath, String.Empty));
             }
             else
             {
@@ -523,7 +523,7 @@ namespace PetReader_SW
                             }
                             break;
                     }
-                    if (show_version == false)
+                    if (!show_version)
                     {
                         break;
                     }

@@ -84,9 +84,7 @@ namespace PetReader_SW
 				flowTasks.Controls.Add(b);
 			}
 
-			var tasks = reader.ReaderTasks();
-
-			foreach (var task in tasks.ToArray())
+			foreach (var task in reader.ReaderTasks())
 			{
 				if (task is ReaderProtocol.ActionTask)
 				{
@@ -151,11 +149,11 @@ namespace PetReader_SW
 			}
 		}
 
-		void reader_TaskMessage(string obj)
+		void reader_TaskMessage(string message)
 		{
 			if (InvokeRequired)
 			{
-				BeginInvoke((MethodInvoker)delegate() { reader_TaskMessage(obj); });
+				BeginInvoke((MethodInvoker)delegate() { reader_TaskMessage(message); });
 				return;
 			}
 		}
@@ -279,7 +277,7 @@ namespace PetReader_SW
 			int ControlX = 10;
 
 
-			int ControlY, y, x = 0;
+			int ControlY, y, maxWidth = 0;
 			foreach (var variable in ((IReaderConfig)reader).GetBasicVariables())
             {
 				ConfigUI ui = new ConfigUI(variable);
@@ -310,9 +308,9 @@ namespace PetReader_SW
 
 				group.Height = ControlY;
 
-				// x tracks the widest control, and every group is given that width plus 20 px.
-				if (ui.InputControl.Width > x)
-					x = ui.InputControl.Width;
+				// maxWidth tracks the widest control, and every group is given that width plus 20 px.
+				if (ui.InputControl.Width > maxWidth)
+					maxWidth = ui.InputControl.Width;
 			}
 
 			panelBasicConfig.Controls.Clear();
@@ -326,7 +324,7 @@ namespace PetReader_SW
 				
 				// Groups are stacked from y = 10 with a 20 px gap between them.
 				g.Location = new Point(10, y);
-				g.Width = x + 20;
+				g.Width = maxWidth + 20;
 				g.Height += 10;
 				y += g.Height + 20;
 
@@ -346,9 +344,7 @@ namespace PetReader_SW
 		void m_buttApply_Click(object sender, EventArgs e)
 		{
 			StringBuilder formatModified = new StringBuilder();
-			DateTime dt = DateTime.Now;
 			int modified_count = 0;
-			string var_name;
 			Dictionary<ConfigUI, string> to_be_updated = new Dictionary<ConfigUI, string>();
 
 			formatModified.Append(Resource_Labels.ConfigRS420_m_buttSaveConfig + Environment.NewLine + Environment.NewLine);
@@ -382,9 +378,8 @@ namespace PetReader_SW
 				// sent.
 				if (value.Trim() != f.Variable.Value.Trim())
 				{
-					var_name = f.Variable.Name;
 					to_be_updated.Add(f, value);
-					formatModified.Append(var_name + " = " + value + Environment.NewLine);
+					formatModified.Append(f.Variable.Name + " = " + value + Environment.NewLine);
 
 				}
 			}
@@ -424,7 +419,7 @@ namespace PetReader_SW
 
 			update = (IReaderReprogram)((Button)sender).Tag;
 
-			string CurrentVersion = update.GetCurrentVersion();
+			update.GetCurrentVersion();
 
 			// Reprogramming starts only when Shift is held during the click.
 			if (Control.ModifierKeys == Keys.Shift)
@@ -476,9 +471,7 @@ namespace PetReader_SW
 			}
 
 			StringBuilder formatModified = new StringBuilder();
-			DateTime dt = DateTime.Now;
 			int modified_count = 0;
-			string var_name;
 			Dictionary<ConfigUI, string> to_be_updated = new Dictionary<ConfigUI, string>();
 
 			formatModified.Append(Resource_Labels.ConfigRS420_m_buttSaveConfig + Environment.NewLine + Environment.NewLine);
@@ -501,9 +494,8 @@ namespace PetReader_SW
 
 				if (value.Trim() != f.Variable.Value.Trim())
 				{
-					var_name = f.Variable.Name;
 					to_be_updated.Add(f, value);
-					formatModified.Append(var_name + " = " + value + Environment.NewLine);
+					formatModified.Append(f.Variable.Name + " = " + value + Environment.NewLine);
 
 				}
 			}
