@@ -115,12 +115,11 @@ namespace PetReader_SW
         /// becomes "00:11:AA:BB:CC:DD". An odd length leaves a single trailing character ("ABC"
         /// gives "AB:C"). listBlutooth_Click removes the colons again before the address is used.
         /// </summary>
-        private String FormatAddressBluetooth(String AdddressBlutooth)
+        private String FormatAddressBluetooth(String address)
         {
-            char[] carray = AdddressBlutooth.Trim().ToCharArray();
             String value = String.Empty;
             int LengthCount = 0;
-            foreach (char c in carray)
+            foreach (char c in address.Trim().ToCharArray())
             {
                 LengthCount++;
                 if (LengthCount > 2)
@@ -158,8 +157,8 @@ namespace PetReader_SW
             // Column 1 holds the port and column 2 the address, and an item must be selected. A
             // row with a port counts as paired, so Connect and Unpair are enabled; a row without
             // one offers only Pair.
-            _PortCom = listBlutooth.SelectedItems[0].SubItems[listBlutooth.Columns[1].Index].Text.Trim();
-            _address = listBlutooth.SelectedItems[0].SubItems[listBlutooth.Columns[2].Index].Text.Replace(":", "");
+            _PortCom = listBlutooth.SelectedItems[0].SubItems[Port.Index].Text.Trim();
+            _address = listBlutooth.SelectedItems[0].SubItems[Address.Index].Text.Replace(":", "");
             if (_PortCom.Length > 0)
             {
                 m_buttProtocol.Enabled = true;
@@ -218,7 +217,6 @@ namespace PetReader_SW
                         ListViewItem item = new ListViewItem();
                         // Index 7 is bluetooth.png in m_imageList_Bluetooth.
                         item.ImageIndex = 7;
-                        item.Text = s;
                         // Each entry must hold at least three 'µ'-separated fields (name, port,
                         // address), or indexing line[2] throws. An empty port field is what the
                         // list treats as not paired.
@@ -226,8 +224,6 @@ namespace PetReader_SW
                         item.Text = line[0];
                         item.SubItems.Add(line[1]);
                         item.SubItems.Add(FormatAddressBluetooth(line[2]));
-                        ListViewItem.ListViewSubItem newListViewSubItem = new ListViewItem.ListViewSubItem();
-                        newListViewSubItem.Text = "";
                         item.UseItemStyleForSubItems = false;
                         this.Invoke(new MethodInvoker(
                                  delegate
@@ -240,7 +236,7 @@ namespace PetReader_SW
                 case "pair_device":
                     // Snapshot of the ports before pairing; the reader's port is taken to be the
                     // first one that appears afterwards.
-                    List<String> port = new List<String>(ReaderBluetooth.AvailableConnections());
+                    List<String> portsBefore = new List<String>(ReaderBluetooth.AvailableConnections());
                     // Result codes read by RunWorkerCompleted: 0 means paired and a new port was
                     // found, 1 means pairing was refused, and 2 means the connect failed or no new
                     // port appeared.
@@ -258,7 +254,7 @@ namespace PetReader_SW
                     Stopwatch sw = new Stopwatch();
                     sw.Start();
                     // After a pair and connect, polls until the port count grows past the snapshot, for at most 20000 ms.
-                    while ((int)e.Result == 0 && ReaderBluetooth.AvailableConnections().Count <= port.Count && sw.ElapsedMilliseconds < 20000) { }
+                    while ((int)e.Result == 0 && ReaderBluetooth.AvailableConnections().Count <= portsBefore.Count && sw.ElapsedMilliseconds < 20000) { }
 
                     // A timeout sets the result to 2.
                     if (sw.ElapsedMilliseconds >= 20000)
@@ -267,10 +263,10 @@ namespace PetReader_SW
                     }
                     else
                     {
-                        List<String> ports = new List<String>(ReaderBluetooth.AvailableConnections());
-                        foreach (String s in ports)
+                        List<String> portsAfter = new List<String>(ReaderBluetooth.AvailableConnections());
+                        foreach (String s in portsAfter)
                         {
-                            if (!port.Contains(s))
+                            if (!portsBefore.Contains(s))
                             {
                                 _PortCom = s;
                                 break;
@@ -300,7 +296,7 @@ namespace PetReader_SW
                     // as paired for the next click.
                     if ((int)e.Result == 0)
                     {
-                        listBlutooth.SelectedItems[0].SubItems[listBlutooth.Columns[1].Index].Text = _PortCom;
+                        listBlutooth.SelectedItems[0].SubItems[Port.Index].Text = _PortCom;
                         listBlutooth.SelectedItems[0].Selected = false;
                         listBlutooth.Invalidate();
                     }
@@ -335,7 +331,6 @@ namespace PetReader_SW
             this.Cursor = Cursors.Default;
             this.UseWaitCursor = false;
             Application.UseWaitCursor = false;
-            this.UseWaitCursor = false;
             Application.DoEvents();
         }
 
@@ -352,9 +347,9 @@ namespace PetReader_SW
             {
                 // If the removed device's port is the one in use, the reader manager drops the
                 // active device as well.
-                if (listBlutooth.SelectedItems[0].SubItems[listBlutooth.Columns[1].Index].Text == FormCurrentPort)
+                if (listBlutooth.SelectedItems[0].SubItems[Port.Index].Text == FormCurrentPort)
                     ReaderManager.Instance.RemoveDevice(null);
-                listBlutooth.SelectedItems[0].SubItems[listBlutooth.Columns[1].Index].Text = "";
+                listBlutooth.SelectedItems[0].SubItems[Port.Index].Text = "";
                 listBlutooth.SelectedItems[0].Selected = false;
                 listBlutooth.Invalidate();
             }
@@ -397,7 +392,6 @@ namespace PetReader_SW
             this.Cursor = Cursors.Default;
             this.UseWaitCursor = false;
             Application.UseWaitCursor = false;
-            this.UseWaitCursor = false;
             Application.DoEvents();
             Close();
         }

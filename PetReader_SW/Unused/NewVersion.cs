@@ -1,6 +1,3 @@
-using BRATADEXLibs.Framework.Enums;
-using LibXMLProcessing.XMLProcessing.MarkUp.Base.AFXML.Management;
-
 namespace PetReader_SW
 {
     /// <summary>

@@ -243,7 +243,7 @@ namespace PetReader_SW
             {
                 update.Version = newVersion.version;
                 update.VersionBt = newVersion.btVersion;
-                if (!newVersion.filename.Contains("MMS") && ((_hardwareVer.Length > 0 && newVersion.compatible_hw == false) || newVersion.compatible_sw == false))
+                if (!newVersion.filename.Contains("MMS") && ((_hardwareVer.Length > 0 && !newVersion.compatible_hw) || !newVersion.compatible_sw))
                 {
                     return false;
                 }
@@ -364,7 +364,7 @@ namespace PetReader_SW
             {
                 update.Version = newVersion.version;
                 update.VersionBt = newVersion.btVersion;
-                if ((_hardwareVer.Length > 0 && newVersion.compatible_hw == false) || newVersion.compatible_sw == false)
+                if ((_hardwareVer.Length > 0 && !newVersion.compatible_hw) || !newVersion.compatible_sw)
                 {
                     return false;
                 }
@@ -536,7 +536,7 @@ namespace PetReader_SW
         private List<NewVersion> CheckxmlReaders(Stream stream)
         {
             string company, version;
-            bool id;
+            bool skipVersion;
 
             List<NewVersion> NewVersionList = new List<NewVersion>();
             NewVersion newVersion = new NewVersion();
@@ -556,7 +556,7 @@ namespace PetReader_SW
                 if (r.NodeType == XmlNodeType.None) break;
 
 
-                id = false;
+                skipVersion = false;
                 while (r.Read())
                 {
                     // We are positioned after a version, look inside
@@ -570,7 +570,7 @@ namespace PetReader_SW
                                     newVersion.company = r.ReadString();
                                     if (!company.StartsWith(newVersion.company) && newVersion.company.ToLower() != "all" && newVersion.company.ToUpper() != "PRIBEFEN")
                                     {
-                                        id = true;
+                                        skipVersion = true;
                                     }
                                     break;
                                 case "REGION":
@@ -616,7 +616,7 @@ namespace PetReader_SW
                                         }
                                         else
                                         {
-                                            id = true;
+                                            skipVersion = true;
                                         }
                                     }
                                     else
@@ -641,7 +641,7 @@ namespace PetReader_SW
                             }
                             break;
                     }
-                    if (id) break;
+                    if (skipVersion) break;
                 }
                 newVersion = new NewVersion();
             }
@@ -675,7 +675,7 @@ namespace PetReader_SW
                         new_ver = int.Parse(nw[2]);
                         cur_ver = int.Parse(cur[2]);
                         if (new_ver > cur_ver) return true;
-                        if (firmware == false)
+                        if (!firmware)
                         {
                             if (nw.Length == 4 && cur.Length == 4)
                             {

@@ -12,7 +12,7 @@ internal sealed class StringHasher
         {
             val = 2166136261;
             for (int i = 0; i < s.Length; i++)
-                val = ((UInt32)s[i] ^ val) * 16777619;
+                val = (s[i] ^ val) * 16777619;
         }
         return val;
     }

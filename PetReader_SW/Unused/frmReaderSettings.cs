@@ -133,8 +133,7 @@ namespace PetReader_SW
                 flowTasks.Controls.Add(b);
             }
 
-            IEnumerable<ReaderProtocol.Task> z = _reader.ReaderTasks();
-            foreach(ReaderProtocol.Task t in z)
+            foreach(ReaderProtocol.Task t in _reader.ReaderTasks())
             {
                 if (t is ReaderProtocol.ActionTask)
                 {
@@ -205,9 +204,9 @@ namespace PetReader_SW
                     _reader.TaskMessage += ReaderTaskMessage;
                     // The task runs on a background thread so the window stays responsive, and
                     // IsBackground lets the process exit without waiting for it.
-                    var x = new Thread(() => { task.DoTask(); TaskComplete(); });
-                    x.IsBackground = true;
-                    x.Start();
+                    var taskThread = new Thread(() => { task.DoTask(); TaskComplete(); });
+                    taskThread.IsBackground = true;
+                    taskThread.Start();
                 }
             }
         }
@@ -215,12 +214,12 @@ namespace PetReader_SW
         /// <summary>
         /// The reader task is updating us
         /// </summary>
-        /// <param name="obj">The message from reader</param>
-        private void ReaderTaskMessage(string obj)
+        /// <param name="message">The message from reader</param>
+        private void ReaderTaskMessage(string message)
         {
             if (InvokeRequired)
             {
-                BeginInvoke((MethodInvoker)delegate { ReaderTaskMessage(obj); });
+                BeginInvoke((MethodInvoker)delegate { ReaderTaskMessage(message); });
             }
         }
 
@@ -294,7 +293,6 @@ namespace PetReader_SW
         {
             bool Success = false;
             string Message = null;
-            Success = false;
             // This runs on the background thread. The list is emptied first, and on failure it is
             // replaced with an empty one, so a failed read never leaves partial data.
             _configList.Clear();
@@ -359,27 +357,27 @@ namespace PetReader_SW
             // controls now on screen.
             _configControls.Clear();
 
-            var dict = new Dictionary<string, GroupBox>();
+            var groupBoxes = new Dictionary<string, GroupBox>();
             panelBasicConfig.Dock = DockStyle.Fill;
             GroupBox group = null;
 
             int x = 0;
             int y = 10;
-            foreach (ConfigVariable var in ((IReaderConfig)_reader).GetBasicVariables())
+            foreach (ConfigVariable variable in ((IReaderConfig)_reader).GetBasicVariables())
             {
-                ConfigUI ui = new ConfigUI(var);
+                ConfigUI ui = new ConfigUI(variable);
                 ui.InputModified += UiInputModified;
                 _configControls.Add(ui);
                 // Variables are grouped by their Group text, so variables with the same Group
                 // share one box.
-                if (dict.ContainsKey(var.Group))
+                if (groupBoxes.ContainsKey(variable.Group))
                 {
-                    group = dict[var.Group];
+                    group = groupBoxes[variable.Group];
                 }
                 else
                 {
-                    group = new GroupBox { Text = var.Group, Height = 20 };
-                    dict.Add(var.Group, group);
+                    group = new GroupBox { Text = variable.Group, Height = 20 };
+                    groupBoxes.Add(variable.Group, group);
                 }
 
                 // Each control is placed at the group's current height, which is just below the
@@ -408,7 +406,7 @@ namespace PetReader_SW
             // Groups are stacked 20 pixels apart, each widened to x + 20 and given 10 pixels of
             // bottom padding. Example: with x 200 and a group height of 76, the box is 220 by 86
             // at y 10, and the next box starts at y 116.
-            foreach (GroupBox g in dict.Values)
+            foreach (GroupBox g in groupBoxes.Values)
             {
                 panelBasicConfig.Controls.Add(g);
                 g.Location = new Point(10, y);
@@ -426,7 +424,7 @@ namespace PetReader_SW
         private void UiInputModified(object sender, EventArgs e)
         {
             // Apply stays enabled while any control reports Modified.
-            btnApplySettings.Enabled = _configControls.Where(x => x.Modified).Count() > 0 ? true : false;
+            btnApplySettings.Enabled = _configControls.Where(x => x.Modified).Count() > 0;
         }
 
         /// <summary>
@@ -437,7 +435,6 @@ namespace PetReader_SW
         private void ButtApplyClick(object sender, EventArgs e)
         {
             var sb = new StringBuilder();
-            DateTime now = DateTime.Now;
             int numchanged = 0;
             string sname;
 
@@ -571,7 +568,6 @@ namespace PetReader_SW
             else
             {
                 var sb = new StringBuilder();
-                DateTime now = DateTime.Now;
                 int numchanged = 0;
                 string sname;
 
